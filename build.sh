@@ -1,0 +1,21 @@
+#!/usr/bin/env bash
+# build.sh deps | build | test | host <definition>
+set -euo pipefail
+cd "$(dirname "$0")"
+export MONO_IOMAP=all
+deps() {
+  local need=()
+  command -v mono >/dev/null || need+=(mono-complete)
+  [ -e /usr/lib/libgdiplus.so ] || [ -e /usr/lib/libgdiplus.so.0 ] || ls /usr/lib/*/libgdiplus.so* >/dev/null 2>&1 || need+=(libgdiplus)
+  command -v gmsh >/dev/null || need+=(gmsh)
+  if [ ${#need[@]} -gt 0 ]; then
+    apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
+  fi
+}
+case "${1:-test}" in
+  deps) deps ;;
+  build) deps; dotnet build Microclimate.sln ;;
+  test) deps; dotnet test Microclimate.sln ;;
+  host) dotnet build example/Example.csproj -v q -nologo 1>&2; mono example/bin/Debug/Host.exe "$2" ;;
+  *) echo "usage: build.sh deps|build|test|host <definition>"; exit 2 ;;
+esac
