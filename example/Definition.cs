@@ -21,6 +21,11 @@ namespace Example
         public Dictionary<string, GH_Component> Components { get; } = new Dictionary<string, GH_Component>();
         public string BaseDirectory { get; set; } = Directory.GetCurrentDirectory();
 
+        public Definition()
+        {
+            Instances.ActiveCanvas = new Grasshopper.GUI.Canvas.GH_Canvas { Document = Document };
+        }
+
         /// <summary>Loads every plug-in (*.gha) beside the host: its assembly info, its priority loads, its components.</summary>
         public static void LoadPlugins()
         {
@@ -66,6 +71,11 @@ namespace Example
         public void Set(string id, string input, string text)
         {
             var p = Find(Components[id].Params.Input, input);
+            if (p is GUI.GH_DropdownParam dropdown)
+            {
+                foreach (var option in text.Split(new[] { " ; " }, StringSplitOptions.None)) dropdown.Choose(option.Trim());
+                return;
+            }
             var values = text.Split(new[] { " ; " }, StringSplitOptions.None).Select(v => Parse(p.Type, v.Trim())).ToArray();
             var m = p.GetType().GetMethod("SetPersistentData", new[] { typeof(object[]) }) ?? throw new ArgumentException($"'{input}' takes no values");
             m.Invoke(p, new object[] { values });
@@ -82,11 +92,8 @@ namespace Example
         /// <summary>Presses the component's button, as a click on it on the canvas does.</summary>
         public void Click(string id)
         {
-            var c = Components[id];
-            var prop = c.GetType().GetProperty("OnButtonClick", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
-                ?? throw new ArgumentException($"'{id}' has no button");
-            var action = (Delegate)prop.GetValue(c) ?? throw new ArgumentException($"'{id}' has no button action");
-            action.DynamicInvoke(Instances.ActiveCanvas, new Grasshopper.GUI.GH_CanvasMouseEvent());
+            var c = Components[id] as GUI.GH_BeautifulComponent ?? throw new ArgumentException($"'{id}' has no button");
+            (c.OnButtonClick ?? throw new ArgumentException($"'{id}' has no button action"))(Instances.ActiveCanvas, new Grasshopper.GUI.GH_CanvasMouseEvent());
         }
 
         /// <summary>Picks a context-menu item; submenus are joined by '/'.</summary>

@@ -9,7 +9,7 @@ namespace OutdoorPlus
         /// Returns null for null input instead of throwing, so callers can pass absent resources
         /// directly.
         /// </summary>
-        internal static Bitmap FromResource(byte[] iconBytes)
+        internal static Bitmap FromResource(this byte[] iconBytes)
         {
             if (iconBytes == null)
             {

@@ -17,6 +17,7 @@ namespace Grasshopper.Kernel
     public enum GH_RuntimeMessageLevel { Blank, Remark, Warning, Error }
     public enum GH_LoadingInstruction { Proceed, Abort }
     public enum GH_ObjectResponse { Ignore, Capture, Release, Handled }
+    public enum GH_ObjectEventType { NickName, Icon, IconDisplayMode, Layout, Options, Sources, Enabled, Preview, Selected, PersistentData, DataMapping }
     public enum GH_SolutionState { Unknown, Solving, Completed }
 
     public interface IGH_DocumentObject
@@ -57,6 +58,9 @@ namespace Grasshopper.Kernel
         public IGH_Attributes Attributes { get { if (m_attributes == null) CreateAttributes(); return m_attributes; } set => m_attributes = value; }
         public virtual void CreateAttributes() { m_attributes = new GH_Attributes<GH_DocumentObject>(this); }
         public virtual void AddedToDocument(GH_Document document) { }
+        public virtual void OnDisplayExpired(bool redraw) { }
+        public virtual void OnAttributesChanged() { }
+        public virtual void OnObjectChanged(GH_ObjectEventType eventType) { }
         public virtual void RemovedFromDocument(GH_Document document) { }
         public virtual void ExpireSolution(bool recompute)
         {

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Rhino.Geometry
 {
-    public struct Point3d : IEquatable<Point3d>
+    public partial struct Point3d : IEquatable<Point3d>
     {
         public double X, Y, Z;
         public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
@@ -44,7 +44,7 @@ namespace Rhino.Geometry
         }
     }
 
-    public struct Point3f
+    public partial struct Point3f
     {
         public float X, Y, Z;
         public Point3f(float x, float y, float z) { X = x; Y = y; Z = z; }
@@ -53,7 +53,7 @@ namespace Rhino.Geometry
         public override string ToString() => new Point3d(this).ToString();
     }
 
-    public struct Vector3f
+    public partial struct Vector3f
     {
         public float X, Y, Z;
         public Vector3f(float x, float y, float z) { X = x; Y = y; Z = z; }
@@ -61,7 +61,7 @@ namespace Rhino.Geometry
         public static explicit operator Vector3f(Vector3d v) => new Vector3f((float)v.X, (float)v.Y, (float)v.Z);
     }
 
-    public struct Vector3d : IEquatable<Vector3d>
+    public partial struct Vector3d : IEquatable<Vector3d>
     {
         public double X, Y, Z;
         public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
@@ -108,7 +108,7 @@ namespace Rhino.Geometry
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z);
     }
 
-    public struct Interval
+    public partial struct Interval
     {
         public double T0, T1;
         public Interval(double t0, double t1) { T0 = t0; T1 = t1; }
@@ -125,7 +125,7 @@ namespace Rhino.Geometry
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0} To {1}", T0, T1);
     }
 
-    public struct Plane
+    public partial struct Plane
     {
         public Point3d Origin;
         public Vector3d XAxis, YAxis, ZAxis;
@@ -153,7 +153,7 @@ namespace Rhino.Geometry
         public void Transform(Transform xf) { var o = xf * Origin; var x = xf * (Origin + XAxis) - o; var y = xf * (Origin + YAxis) - o; this = new Plane(o, x, y); }
     }
 
-    public struct BoundingBox
+    public partial struct BoundingBox
     {
         public Point3d Min, Max;
         public BoundingBox(Point3d min, Point3d max) { Min = min; Max = max; }
@@ -192,7 +192,7 @@ namespace Rhino.Geometry
         public override string ToString() => $"{Min} - {Max}";
     }
 
-    public struct Box
+    public partial struct Box
     {
         public Plane Plane;
         public Interval X, Y, Z;
@@ -223,7 +223,7 @@ namespace Rhino.Geometry
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Box ({0}) {1},{2},{3} to {4},{5},{6}", Plane.Origin, X.Min, Y.Min, Z.Min, X.Max, Y.Max, Z.Max);
     }
 
-    public struct Transform
+    public partial struct Transform
     {
         public double[,] M;
         public static Transform Identity { get { var t = new Transform { M = new double[4, 4] }; for (int i = 0; i < 4; i++) t.M[i, i] = 1; return t; } }
@@ -263,7 +263,7 @@ namespace Rhino.Geometry
         }
     }
 
-    public struct Line
+    public partial struct Line
     {
         public Point3d From, To;
         public Line(Point3d from, Point3d to) { From = from; To = to; }
@@ -274,7 +274,7 @@ namespace Rhino.Geometry
         public override string ToString() => $"Line ({From} - {To})";
     }
 
-    public struct Ray3d
+    public partial struct Ray3d
     {
         public Ray3d(Point3d position, Vector3d direction) { Position = position; Direction = direction; }
         public Point3d Position { get; }
@@ -284,7 +284,7 @@ namespace Rhino.Geometry
 
 namespace Rhino
 {
-    public static class RhinoMath
+    public static partial class RhinoMath
     {
         public const double UnsetValue = -1.23432101234321E+308;
         public const double ZeroTolerance = 2.3283064365386963e-10;

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Rhino.Geometry
 {
-    public abstract class GeometryBase
+    public abstract partial class GeometryBase
     {
         public abstract BoundingBox GetBoundingBox(bool accurate);
         public BoundingBox GetBoundingBox(Transform xf) { var b = GetBoundingBox(true); return new BoundingBox(b.GetCorners().Select(p => xf * p)); }
@@ -18,7 +18,7 @@ namespace Rhino.Geometry
         public virtual GeometryBase Duplicate() => (GeometryBase)MemberwiseClone();
     }
 
-    public struct MeshFace
+    public partial struct MeshFace
     {
         public int A, B, C, D;
         public MeshFace(int a, int b, int c) { A = a; B = b; C = c; D = c; }
@@ -30,7 +30,7 @@ namespace Rhino.Geometry
         public override string ToString() => IsTriangle ? $"T({A},{B},{C})" : $"Q({A},{B},{C},{D})";
     }
 
-    public class MeshVertexList : IEnumerable<Point3f>
+    public partial class MeshVertexList : IEnumerable<Point3f>
     {
         internal readonly List<Point3f> Items = new List<Point3f>();
         public int Count => Items.Count;
@@ -50,7 +50,7 @@ namespace Rhino.Geometry
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class MeshFaceList : IEnumerable<MeshFace>
+    public partial class MeshFaceList : IEnumerable<MeshFace>
     {
         internal readonly List<MeshFace> Items = new List<MeshFace>();
         public int Count => Items.Count;
@@ -90,16 +90,16 @@ namespace Rhino.Geometry
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class MeshVertexNormalList : List<Vector3f>
+    public partial class MeshVertexNormalList : List<Vector3f>
     {
         public bool ComputeNormals() => true;
     }
 
-    public class MeshFaceNormalList : List<Vector3f>
+    public partial class MeshFaceNormalList : List<Vector3f>
     {
     }
 
-    public class Mesh : GeometryBase
+    public partial class Mesh : GeometryBase
     {
         public MeshVertexList Vertices { get; } = new MeshVertexList();
         public MeshFaceList Faces { get; } = new MeshFaceList();
@@ -215,7 +215,7 @@ namespace Rhino.Geometry
         }
     }
 
-    public class MeshingParameters
+    public partial class MeshingParameters
     {
         public static MeshingParameters Default => new MeshingParameters();
         public static MeshingParameters FastRenderMesh => new MeshingParameters();
@@ -226,7 +226,7 @@ namespace Rhino.Geometry
     }
 
     /// <summary>A planar face: its outer loop of corners, in order.</summary>
-    public class BrepFace
+    public partial class BrepFace
     {
         public List<Point3d> Loop { get; } = new List<Point3d>();
         public int FaceIndex { get; internal set; }
@@ -244,7 +244,7 @@ namespace Rhino.Geometry
         }
     }
 
-    public class Brep : GeometryBase
+    public partial class Brep : GeometryBase
     {
         public List<BrepFace> Faces { get; } = new List<BrepFace>();
 
@@ -283,7 +283,7 @@ namespace Rhino.Geometry
         public override string ToString() => $"Brep ({Faces.Count} faces)";
     }
 
-    public abstract class Curve : GeometryBase
+    public abstract partial class Curve : GeometryBase
     {
         public abstract Point3d PointAtStart { get; }
         public abstract Point3d PointAtEnd { get; }
@@ -293,7 +293,7 @@ namespace Rhino.Geometry
         public bool TryGetPolyline(out Polyline polyline) { polyline = new Polyline(ControlPoints()); return true; }
     }
 
-    public class Polyline : List<Point3d>
+    public partial class Polyline : List<Point3d>
     {
         public Polyline() { }
         public Polyline(IEnumerable<Point3d> points) : base(points) { }
@@ -302,7 +302,7 @@ namespace Rhino.Geometry
         public Curve ToNurbsCurve() => new PolylineCurve(this);
     }
 
-    public class PolylineCurve : Curve
+    public partial class PolylineCurve : Curve
     {
         public List<Point3d> Points { get; }
         public PolylineCurve(IEnumerable<Point3d> points) { Points = points.ToList(); }
@@ -315,7 +315,7 @@ namespace Rhino.Geometry
         public override string ToString() => $"Polyline Curve ({Points.Count} points)";
     }
 
-    public class LineCurve : PolylineCurve
+    public partial class LineCurve : PolylineCurve
     {
         public LineCurve(Line line) : base(new[] { line.From, line.To }) { }
         public LineCurve(Point3d a, Point3d b) : base(new[] { a, b }) { }
