@@ -8,14 +8,17 @@ deps() {
   command -v mono >/dev/null || need+=(mono-complete)
   [ -e /usr/lib/libgdiplus.so ] || [ -e /usr/lib/libgdiplus.so.0 ] || ls /usr/lib/*/libgdiplus.so* >/dev/null 2>&1 || need+=(libgdiplus)
   command -v gmsh >/dev/null || need+=(gmsh)
+  command -v xvfb-run >/dev/null || need+=(xvfb xauth)
   if [ ${#need[@]} -gt 0 ]; then
     apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
   fi
 }
+# Mono's Windows Forms (the host's context menus) needs an X display: a virtual one where there is none.
+x() { if [ -n "${DISPLAY:-}" ] || ! command -v xvfb-run >/dev/null; then "$@"; else xvfb-run -a "$@"; fi; }
 case "${1:-test}" in
   deps) deps ;;
   build) deps; dotnet build Microclimate.sln ;;
-  test) deps; dotnet test Microclimate.sln ;;
-  host) dotnet build example/Example.csproj -v q -nologo 1>&2; mono example/bin/Debug/Host.exe "$2" ;;
+  test) deps; x dotnet test Microclimate.sln ;;
+  host) dotnet build example/Example.csproj -v q -nologo 1>&2; x mono example/bin/Debug/Host.exe "$2" ;;
   *) echo "usage: build.sh deps|build|test|host <definition>"; exit 2 ;;
 esac

@@ -31,6 +31,7 @@ namespace Example
         {
             if (_loaded) return;
             _loaded = true;
+            Eto.Headless.HeadlessPlatform.Initialize();
             var dir = AppDomain.CurrentDomain.BaseDirectory;
             foreach (var file in Directory.GetFiles(dir, "*.gha").OrderBy(f => f))
             {
@@ -99,6 +100,8 @@ namespace Example
         /// <summary>Picks a context-menu item; submenus are joined by '/'.</summary>
         public void Menu(string id, string path)
         {
+            // The host pumps no WinForms messages: the menu must not make WinForms the thread's synchronization context.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
             var menu = new ToolStripDropDown();
             Components[id].AppendMenuItems(menu);
             ToolStripItemCollection items = menu.Items;
