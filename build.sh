@@ -3,6 +3,8 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
+# The stand-ins for the programs the plug-ins run (docker, the OpenFOAM tools, Radiance, EnergyPlus).
+export PATH="$PWD/stubs/tools:$PATH"
 deps() {
   local need=()
   command -v mono >/dev/null || need+=(mono-complete)
