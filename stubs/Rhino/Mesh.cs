@@ -200,13 +200,14 @@ namespace Rhino.Geometry
 
         public static Mesh CreateFromBox(BoundingBox box, int xCount, int yCount, int zCount) => CreateFromBox(new Box(box), xCount, yCount, zCount);
 
-        /// <summary>Triangulates each planar face of the Brep (a fan from its first corner).</summary>
+        /// <summary>Triangulates each planar face of the Brep (a fan from its first corner), or grids it under a maximum edge length.</summary>
         public static Mesh[] CreateFromBrep(Brep brep, MeshingParameters mp = null)
         {
             if (brep == null || brep.Faces.Count == 0) return null;
             var m = new Mesh();
             foreach (var face in brep.Faces)
             {
+                if (AddFaceGrid(m, face.Loop, mp)) continue;
                 int off = m.Vertices.Count;
                 foreach (var p in face.Loop) m.Vertices.Add(p);
                 for (int i = 1; i + 1 < face.Loop.Count; i++) m.Faces.AddFace(off, off + i, off + i + 1);
@@ -246,7 +247,7 @@ namespace Rhino.Geometry
 
     public partial class Brep : GeometryBase
     {
-        public List<BrepFace> Faces { get; } = new List<BrepFace>();
+        public BrepFaceList Faces { get; } = new BrepFaceList();
 
         public override bool IsValid => Faces.Count > 0;
         public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Faces.SelectMany(f => f.Loop));
@@ -299,7 +300,7 @@ namespace Rhino.Geometry
         public Polyline(IEnumerable<Point3d> points) : base(points) { }
         public bool IsClosed => Count > 2 && this[0].DistanceTo(this[Count - 1]) < 1e-9;
         public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
-        public Curve ToNurbsCurve() => new PolylineCurve(this);
+        public NurbsCurve ToNurbsCurve() => new NurbsCurve(this);
     }
 
     public partial class PolylineCurve : Curve
