@@ -137,7 +137,7 @@ namespace Grasshopper.Kernel
         void VariableParameterMaintenance();
     }
 
-    public interface IGH_PreviewArgs { }
+    public interface IGH_PreviewArgs { Rhino.Display.DisplayPipeline Display { get; } }
 
     public abstract class GH_Component : GH_ActiveObject, IGH_Component
     {
