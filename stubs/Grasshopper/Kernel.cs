@@ -139,7 +139,7 @@ namespace Grasshopper.Kernel
 
     public interface IGH_PreviewArgs { }
 
-    public abstract class GH_Component : GH_ActiveObject, IGH_Component
+    public abstract partial class GH_Component : GH_ActiveObject, IGH_Component
     {
         protected GH_Component(string name, string nickname, string description, string category, string subCategory)
             : base(name, nickname, description, category, subCategory)

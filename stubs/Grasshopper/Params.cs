@@ -143,6 +143,9 @@ namespace Grasshopper.Kernel
         }
     }
 
+    // Grasshopper nests the two managers in GH_Component (GH_Component.GH_InputParamManager).
+    public abstract partial class GH_Component
+    {
     public class GH_InputParamManager : GH_ParamManager
     {
         internal GH_InputParamManager(GH_Component owner) : base(owner, owner.Params.Input) { }
@@ -190,5 +193,6 @@ namespace Grasshopper.Kernel
         public int AddGeometryParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Geometry>(n, k, d, a, null);
         public int AddGenericParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_GenericObject>(n, k, d, a, null);
         public int AddColourParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Colour>(n, k, d, a, null);
+    }
     }
 }

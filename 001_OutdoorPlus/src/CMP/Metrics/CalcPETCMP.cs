@@ -108,12 +108,9 @@ namespace OutdoorPlus.CMP.Metrics
                     return;
                 }
 
-                // Argument order here differs from the input order: weight comes before height,
-                // and the metabolic rate is passed with the person rather than with the clothing.
-                var person = new PET_Hoeppe.Person(age, sex, weight, height, bodyPosition, met);
-                // Wind speed is passed before relative humidity, which is the reverse of the input
-                // order.
-                var environment = new PET_Hoeppe.Environment(airTemp, mrt, windSpeed, rh, pressure, climate);
+                // The metabolic rate is passed with the person rather than with the clothing.
+                var person = new PET_Hoeppe.Person(age, sex, height, weight, bodyPosition, met);
+                var environment = new PET_Hoeppe.Environment(airTemp, mrt, rh, windSpeed, pressure, climate);
                 var clothing = new PET_Hoeppe.Clothing(clo);
 
                 // The calculator takes person, environment and clothing as separate objects, so a

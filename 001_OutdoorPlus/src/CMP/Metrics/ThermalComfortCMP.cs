@@ -9,7 +9,7 @@ using GUI;
 using OutdoorPlus.Metrics.HeatIndex_Noaa;
 using OutdoorPlus.Metrics.PET_Hoeppe;
 using static GUI.GH_BeautifulComponent;
-using IconHelper = Radiance.IconHelper;
+using IconHelper = OutdoorPlus.IconHelper;
 using Radiance;
 
 namespace OutdoorPlus.CMP.Metrics

@@ -16,7 +16,8 @@ namespace OutdoorPlus.Metrics.PET_Hoeppe
         /// </summary>
         Male,
         Female,
-        Neuter
+        Neuter,
+        Average
     }
 
     public enum BodyPosition
@@ -25,7 +26,8 @@ namespace OutdoorPlus.Metrics.PET_Hoeppe
         /// Standing is 0 and Sitting is 1; add new positions at the end to keep these values.
         /// </summary>
         Standing,
-        Sitting
+        Sitting,
+        Crouching
     }
 
     public enum Climate
@@ -49,7 +51,9 @@ namespace OutdoorPlus.Metrics.PET_Hoeppe
         TropicalEquatorial,
         IndoorPersonsSead,
         IndoorPeopleInMulti,
-        NudePersonsSitting
+        NudePersonsSitting,
+        Temperate,
+        Humid
     }
 
     // ── Records ────────────────────────────────────────────────────────────────

@@ -315,9 +315,9 @@ namespace OutdoorPlus.Metrics.PET_Hoeppe
         private (int stress, int comfort) GetThermalCategories(double petValue, Climate climate)
         {
             int stress = 0, comfort = 0;
-            // Any climate other than Moderate uses the second table, which is shifted warmer.
+            // Any climate other than Temperate uses the second table, which is shifted warmer.
             // Comfort is 1 only in the no-stress band.
-            if (climate == Climate.Moderate)
+            if (climate == Climate.Temperate)
             {
                 if (petValue < 4.0) stress = -4;
                 else if (petValue < 8.0) stress = -3;
