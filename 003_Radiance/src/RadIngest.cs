@@ -210,10 +210,10 @@ namespace Radiance
         /// </summary>
         private static double ReflFor(RadiationSurfaceType t) => t switch
         {
-            RadiationSurfaceType.FAC => 0.20,
-            RadiationSurfaceType.PVT => 0.35,
-            RadiationSurfaceType.TRE => 0.20,
-            RadiationSurfaceType.PAV => 0.20,
+            RadiationSurfaceType.Building   => 0.20,
+            RadiationSurfaceType.Ground     => 0.35,
+            RadiationSurfaceType.Tree       => 0.20,
+            RadiationSurfaceType.Vegetation => 0.20,
             _                        => 0.30,
         };
 
