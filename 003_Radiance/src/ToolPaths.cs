@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace Radiance
@@ -34,15 +33,14 @@ namespace Radiance
 
         public static bool IsRadianceInstalled => File.Exists(Path.Combine(RadianceBinDir, IsWindows ? "rtrace.exe" : "rtrace"));
 
-        /// <summary>The EnergyPlus 9.4.0 program: its default install folder, else one on PATH; null when none.</summary>
+        /// <summary>The EnergyPlus 9.4.0 program in its installer's default folder; null when it is not there.</summary>
         public static string EnergyPlusExe
         {
             get
             {
-                string exe = IsWindows ? "energyplus.exe" : "energyplus";
-                string folder = IsWindows ? @"C:\EnergyPlusV9-4-0" : IsMac ? "/Applications/EnergyPlus-9-4-0" : "/usr/local/EnergyPlus-9-4-0";
-                var candidates = new[] { folder }.Concat((Environment.GetEnvironmentVariable("PATH") ?? "").Split(Path.PathSeparator));
-                return candidates.Where(d => d.Length > 0).Select(d => Path.Combine(d, exe)).FirstOrDefault(File.Exists);
+                string exe = Path.Combine(IsWindows ? @"C:\EnergyPlusV9-4-0" : IsMac ? "/Applications/EnergyPlus-9-4-0" : "/usr/local/EnergyPlus-9-4-0",
+                    IsWindows ? "energyplus.exe" : "energyplus");
+                return File.Exists(exe) ? exe : null;
             }
         }
 
