@@ -24,6 +24,7 @@ namespace OutdoorPlus
             pManager.AddIntegerParameter("Top Folder", "Top", "Top folder index: 0=root, 1=system, 2=constant, 3=zero.", GH_ParamAccess.item);
             pManager.AddTextParameter("Region", "Region", "Region name.", GH_ParamAccess.item);
             pManager.AddTextParameter("Middle Folders", "Folders", "Optional subfolders between region and file.", GH_ParamAccess.list);
+            pManager[2].Optional = true;
             pManager.AddTextParameter("File Name", "File", "Target file name.", GH_ParamAccess.item);
         }
 
@@ -86,7 +87,7 @@ namespace OutdoorPlus
     public class CreateEntryKeyValueCMP : GH_Component
     {
         public CreateEntryKeyValueCMP()
-            : base("Entry from a Key and Value", "Entry", "Create an Entry from address, key, and value (not yet implemented).", "Eddy3D", "00 | Setup")
+            : base("Entry from a Key and Value", "Entry", "Create an Entry from address, key, and value.", "Eddy3D", "00 | Setup")
         {
         }
 
@@ -105,21 +106,19 @@ namespace OutdoorPlus
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
         {
-            pManager.AddGenericParameter("Entry", "Entry", "Created entry (placeholder).", GH_ParamAccess.item);
+            pManager.AddGenericParameter("Entry", "Entry", "Created entry.", GH_ParamAccess.item);
         }
 
-        /// <summary>
-        /// The inputs are read, but no output is set.
-        /// </summary>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            string address = "";
-            string key = "";
+            Address address = null;
+            EntryKey key = null;
             string value = "";
 
             if (!DA.GetData(0, ref address)) return;
             if (!DA.GetData(1, ref key)) return;
             DA.GetData(2, ref value);
+            DA.SetData(0, new Entry(address, key, value));
         }
     }
 
