@@ -106,23 +106,17 @@ namespace MetaFOAM
         public Foamonary Foamonary { get; }
 
         /// <summary>"table" when every key is a time index (a list of (time value) pairs), else "dictionary".</summary>
-        public virtual string Type =>
-            Foamonary.Items.Count > 0 && Foamonary.Keys.All(k => int.TryParse(k, out _)) ? "table" : "dictionary";
+        public virtual string Type => Util.IsTable(Foamonary) ? "table" : "dictionary";
 
         public List<string> GetKeys() => Foamonary.Flatten().Select(p => p.Key).ToList();
 
         public List<string> GetValues() => Foamonary.Flatten().Select(p => p.Value).ToList();
 
-        /// <summary>The file's text: a list of the values for a table, the dictionary otherwise.</summary>
+        /// <summary>The file's text without its banner: a list of the values for a table, the dictionary otherwise.</summary>
         public string GetRawContent()
         {
             var sb = new StringBuilder();
-            if (Type == "table")
-            {
-                sb.AppendLine("(");
-                foreach (var i in Foamonary.Items) sb.AppendLine("    " + i.Value);
-                sb.AppendLine(")");
-            }
+            if (Util.IsTable(Foamonary)) Util.PrintTable(Foamonary, 0, sb);
             else Util.PrintOFDictionaryNew(Foamonary, 0, false, ref sb, true);
             return sb.ToString();
         }

@@ -156,6 +156,6 @@ namespace MetaFOAM
         internal IEnumerable<FileContainer> ToFileContainers() =>
             _entries.GroupBy(e => e.Address).Select(g => new FileContainer(g.Key, g));
 
-        public override string ToString() => $"Setting ({_entries.Count} entries)";
+        public override string ToString() => $"Setting ({_entries.Count} {(_entries.Count == 1 ? "entry" : "entries")})";
     }
 }

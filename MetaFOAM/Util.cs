@@ -207,18 +207,34 @@ namespace MetaFOAM
         {
             if (asFile) sb.AppendLine("/*--------------------------------*- C++ -*----------------------------------*/");
             string pad = new string(' ', 4 * indent);
-            foreach (var item in foamonary.Items)
+            if (asFile && IsTable(foamonary)) PrintTable(foamonary, indent, sb);
+            else
             {
-                if (item.Value is Foamist list) PrintList(item.Key, list, indent, sb, alignValues);
-                else if (item.Value is Foamonary sub)
+                foreach (var item in foamonary.Items)
                 {
-                    sb.Append(pad).AppendLine(item.Key).Append(pad).AppendLine("{");
-                    PrintOFDictionaryNew(sub, indent + 1, false, ref sb, alignValues);
-                    sb.Append(pad).AppendLine("}");
+                    if (item.Value is Foamist list) PrintList(item.Key, list, indent, sb, alignValues);
+                    else if (item.Value is Foamonary sub)
+                    {
+                        sb.Append(pad).AppendLine(item.Key).Append(pad).AppendLine("{");
+                        PrintOFDictionaryNew(sub, indent + 1, false, ref sb, alignValues);
+                        sb.Append(pad).AppendLine("}");
+                    }
+                    else sb.Append(pad).AppendLine(KeyValue(item.Key, (string)item.Value, alignValues));
                 }
-                else sb.Append(pad).AppendLine(KeyValue(item.Key, (string)item.Value, alignValues));
             }
             if (asFile) sb.AppendLine().AppendLine("// ************************************************************************* //");
+        }
+
+        /// <summary>True when every key is an index and every value text.</summary>
+        internal static bool IsTable(Foamonary f) => f.Items.Count > 0 && f.Items.All(i => int.TryParse(i.Key, out _) && i.Value is string);
+
+        /// <summary>A file of (time value) rows, one a key, is a list of its values.</summary>
+        internal static void PrintTable(Foamonary f, int indent, StringBuilder sb)
+        {
+            string pad = new string(' ', 4 * indent);
+            sb.Append(pad).AppendLine("(");
+            foreach (var item in f.Items) sb.Append(pad).Append("    ").AppendLine((string)item.Value);
+            sb.Append(pad).AppendLine(")");
         }
 
         static string KeyValue(string key, string value, bool align)

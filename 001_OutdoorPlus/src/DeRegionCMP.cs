@@ -51,8 +51,8 @@ namespace OutdoorPlus
             DA.SetData(1, region.RegionType);
 
 
-            // The Setting output is registered but never written here, so it always stays empty.
             DA.SetDataList(2, region.FileContainers);
+            DA.SetData(3, region.Setting);
         }
     }
 

@@ -21,14 +21,14 @@ namespace OutdoorPlus
             pManager.AddIntegerParameter("Write Interval", "WriteInt", "Write interval in time steps. Optional; uses solver default if omitted.", GH_ParamAccess.item);
             // The dropdown's stored value is the plain word; the lambda only adds an emoji to the
             // displayed label. Solve relies on getting the plain word back.
-            pManager.AddParameter(new GH_DropdownParam(new[] { "ascii", "binary", "compressed"}, "Write Format", "Format", "Write format: 0=ascii, 1=binary, 2=compressed.", this, options:new Func<string, string>(s => s switch { "ascii" => "📄 ascii", "binary" => "🔢 binary", "compressed" => "🗜️ compressed", _ => s })));
+            pManager.AddParameter(new GH_DropdownParam(new[] { "ascii", "binary", "compressed"}, "Write Format", "Format", "Write format: 0=ascii, 1=binary, 2=compressed.", this, displayOverride:new Func<string, string>(s => s switch { "ascii" => "📄 ascii", "binary" => "🔢 binary", "compressed" => "🗜️ compressed", _ => s })));
             pManager.AddIntegerParameter("CPU Count", "CPU", "Number of CPUs/subdomains to use. Optional; default is 1.", GH_ParamAccess.item);
             pManager.AddNumberParameter("Initial Solid Time Step Factor", "SolidStep", "Initial solid time step factor for UMF controlDict. Optional.", GH_ParamAccess.item);
             pManager.AddNumberParameter("Min Delta T", "MinDT", "Minimum time step between iterations. Optional.", GH_ParamAccess.item);
             pManager.AddNumberParameter("Max Delta T", "MaxDT", "Maximum time step between iterations. Optional.", GH_ParamAccess.item);
             pManager.AddNumberParameter("Min Fluid Iterations", "MinFI", "Minimum fluid iterations per time step. Optional.", GH_ParamAccess.item);
             pManager.AddNumberParameter("Max Fluid Iterations", "MaxFI", "Maximum fluid iterations per time step. Optional.", GH_ParamAccess.item);
-            pManager.AddParameter(new GH_DropdownParam(new[] { "pc-based", "mixed" }, "PC Equation Form", "PcForm", "'pc-based' or 'mixed' (default is pc-based).", this, options:new Func<string, string>(s => s switch { "pc-based" => "📐 pc-based", "mixed" => "⚖️ mixed", _ => s })));
+            pManager.AddParameter(new GH_DropdownParam(new[] { "pc-based", "mixed" }, "PC Equation Form", "PcForm", "'pc-based' or 'mixed' (default is pc-based).", this, displayOverride:new Func<string, string>(s => s switch { "pc-based" => "📐 pc-based", "mixed" => "⚖️ mixed", _ => s })));
             pManager.AddNumberParameter("Damping Thickness", "DampThk", "Blending coefficients: damping thickness. Optional.", GH_ParamAccess.item);
             pManager.AddNumberParameter("Alpha Coeff U", "AlphaU", "Blending coefficients: alphaCoeffU. Optional.", GH_ParamAccess.item);
             pManager.AddNumberParameter("Alpha Coeff T", "AlphaT", "Blending coefficients: alphaCoeffT. Optional.", GH_ParamAccess.item);

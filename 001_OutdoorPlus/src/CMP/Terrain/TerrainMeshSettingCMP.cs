@@ -79,23 +79,23 @@ namespace OutdoorPlus.CMP.Terrain
 
             // 地面层设置
             setting.AddEntry(new Entry(
-              new Address(TopFolder.system, "extrudeMeshDict_terrain_layer1"),
+              new Address(TopFolder.system, "terrain", "extrudeMeshDict_terrain_layer1"),
               new EntryKey("nLayers"),
               (double)srfLayerCount, false));
 
             setting.AddEntry(new Entry(
-              new Address(TopFolder.system, "extrudeMeshDict_terrain_layer1"),
+              new Address(TopFolder.system, "terrain", "extrudeMeshDict_terrain_layer1"),
               new EntryKey("expansionRatio"),
               srfExpansionRatio, false));
 
             // 土壤层设置
             setting.AddEntry(new Entry(
-              new Address(TopFolder.system, "extrudeMeshDict_terrain_layer2"),
+              new Address(TopFolder.system, "terrain", "extrudeMeshDict_terrain_layer2"),
               new EntryKey("nLayers"),
               (double)soilLayerCount, false));
 
             setting.AddEntry(new Entry(
-              new Address(TopFolder.system, "extrudeMeshDict_terrain_layer2"),
+              new Address(TopFolder.system, "terrain", "extrudeMeshDict_terrain_layer2"),
               new EntryKey("expansionRatio"),
               soilExpansionRatio, false));
 
