@@ -73,7 +73,7 @@ namespace Tests
             Assert.Contains(def.Report(), l => l.StartsWith("bm: Error:") && l.Contains("lowerSrfRefLevel"));
         }
 
-        [Fact(Skip = "Building Region comes into the build with UMFUtil.cs")]
+        [Fact]
         public void BuildingRegionHoldsItsSurfaceAndFiles()
         {
             var def = Host.Solve("m1 = Building Material\nm2 = Building Material\nm2.Material = HamstadPlaster\nbm = Building Mesh Settings\n"
@@ -90,7 +90,7 @@ namespace Tests
             Assert.Equal("(\n    (0   295.15)\n)\n", region.FileContainers.Single(f => f.Address.ToString() == "0/buildings/T_room.dat").GetRawContent().Replace("\r", ""));
         }
 
-        [Fact(Skip = "Deconstruct FileContainer comes into the build with UMFUtil.cs")]
+        [Fact]
         public void DeconstructFileContainerShowsKeysValuesAndTheSurface()
         {
             var def = Host.Solve("b = Building Region\nb.Building Mesh = box 0,0,0 1,1,1\nm = Building Material\nb.Outer Material <- m.Material Settings\n"
@@ -127,7 +127,7 @@ namespace Tests
             Assert.Equal("2", Value(s, "system/snappyHexMeshDict.veg", "castellatedMeshControls.features.0.level"));
         }
 
-        [Fact(Skip = "Vegetation Region comes into the build with UMFUtil.cs")]
+        [Fact]
         public void VegetationRegionHoldsItsSurfaceLadAndSettings()
         {
             var def = Host.Solve("vp = Vegetation Properties\nvm = Vegetation Mesh Settings\nv = Vegetation Region\nv.Vegetation Mesh = box 0,0,0 10,10,8\n"

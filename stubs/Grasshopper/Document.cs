@@ -148,6 +148,7 @@ namespace Grasshopper.Kernel
             return true;
         }
         public void DeselectAll() { }
+        public void SelectAll() { }
         public void UndoUtil_RecordAddObjectEvent(string name, IEnumerable<IGH_DocumentObject> objs) { }
     }
 

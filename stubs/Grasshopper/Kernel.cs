@@ -59,6 +59,7 @@ namespace Grasshopper.Kernel
         public virtual void CreateAttributes() { m_attributes = new GH_Attributes<GH_DocumentObject>(this); }
         public virtual void AddedToDocument(GH_Document document) { }
         public virtual void OnDisplayExpired(bool redraw) { }
+        public void RecordUndoEvent(string name) { }
         public virtual void OnAttributesChanged() { }
         public virtual void OnObjectChanged(GH_ObjectEventType eventType) { }
         public virtual void RemovedFromDocument(GH_Document document) { }
