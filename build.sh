@@ -16,12 +16,20 @@ deps() {
     apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
   fi
 }
+# The OpenFOAM tools and the solver: links to the one OpenFOAM stand-in.
+tools() {
+  for t in blockMesh calcLAI changeDictionary checkMesh createPatch decomposePar extrudeMesh faceAgglomerate \
+      foamToSurface mpirun postProcess reconstructPar setFields snappyHexMesh solarRayTracingGen surfaceFeatures \
+      topoSet urbanMicroclimateFoam viewFactorsGen; do
+    [ -e "stubs/bin/$t" ] || ln -s openfoam "stubs/bin/$t"
+  done
+}
 # Mono's Windows Forms (the host's context menus) needs an X display: a virtual one where there is none.
 x() { if [ -n "${DISPLAY:-}" ] || ! command -v xvfb-run >/dev/null; then "$@"; else xvfb-run -a "$@"; fi; }
 case "${1:-test}" in
   deps) deps ;;
-  build) deps; dotnet build Microclimate.sln ;;
-  test) deps; x dotnet test Microclimate.sln ;;
-  host) dotnet build example/Example.csproj -v q -nologo 1>&2; x mono example/bin/Debug/Host.exe "$2" ;;
+  build) deps; tools; dotnet build Microclimate.sln ;;
+  test) deps; tools; x dotnet test Microclimate.sln ;;
+  host) tools; dotnet build example/Example.csproj -v q -nologo 1>&2; x mono example/bin/Debug/Host.exe "$2" ;;
   *) echo "usage: build.sh deps|build|test|host <definition>"; exit 2 ;;
 esac
