@@ -77,8 +77,11 @@ namespace GUI
 
         protected override void CollectPersistentData()
         {
-            if (MultiSelect) foreach (var o in Options.Where(o => o.Value)) m_data.Append(new GH_String(o.Key));
-            else base.CollectPersistentData();
+            var ticked = Options.Where(o => o.Value).Select(o => o.Key).ToList();
+            if (!MultiSelect) base.CollectPersistentData();
+            // An item input takes the ticked options as one item, so its owner solves once.
+            else if (Access == GH_ParamAccess.item) { if (ticked.Count > 0) m_data.Append(new GH_String(string.Join(", ", ticked))); }
+            else foreach (var t in ticked) m_data.Append(new GH_String(t));
         }
 
         public override Guid ComponentGuid => new Guid("9B1C7D3E-2A4F-4E61-8C5D-7F0A3B6E2D44");

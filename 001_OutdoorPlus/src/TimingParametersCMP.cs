@@ -1,3 +1,4 @@
+using System.Globalization;
 using MetaFOAM;
 using Rhino.Geometry;
 using Grasshopper.Kernel;
@@ -23,6 +24,7 @@ namespace OutdoorPlus
             pManager.AddIntegerParameter("Start Day", "StartDay", "Day-of-year index to start (0-based). Optional; default is 0.", GH_ParamAccess.item);
             pManager.AddIntegerParameter("Start Hour", "StartHour", "Hour of day to start (0-23). Optional; default is 0.", GH_ParamAccess.item);
             pManager.AddIntegerParameter("Duration (Hours)", "Hours", "Simulation duration in hours. Optional; default is 24.", GH_ParamAccess.item);
+            for (int i = 0; i < 4; i++) pManager[i].Optional = true;
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -76,7 +78,7 @@ namespace OutdoorPlus
             // endTime is duration times deltaT: 24 hours at 3600 gives 86400.
             var variables = new List<Entry>
             {
-                new Entry(new Address(TopFolder.system, "controlDict", false), new EntryKey("endTime"), duration * deltaT),
+                new Entry(new Address(TopFolder.system, "controlDict"), new EntryKey("endTime"), duration * deltaT, false),
             };
 
             var times = new List<double>();
@@ -105,12 +107,12 @@ namespace OutdoorPlus
                         throw new Exception("Simulation period goes over the values in the weather data. Modify start day and/or duration");
                     }
                     // Sky cover is divided by 10, so a value of 10 becomes a fraction of 1.0.
-                    cloudT.Add($"{Convert.ToString(weather.TotalSkyCover[i + startDay * 24 + startTime] / 10.0)}");
+                    cloudT.Add($"{Convert.ToString(weather.TotalSkyCover[i + startDay * 24 + startTime] / 10.0, CultureInfo.InvariantCulture)}");
                     // Dry-bulb temperature is converted from Celsius to Kelvin: 20 becomes 293.15.
-                    t.Add($"{Convert.ToString(weather.DryBulbTemp[i + startDay * 24 + startTime] + 273.15)}");
-                    wet.Add($"{Convert.ToString(weather.AbsoluteHumidity[i + startDay * 24 + startTime])}");
-                    diret.Add($"{Convert.ToString(weather.DirectNormalRadiation[i + startDay * 24 + startTime])}");
-                    diffuset.Add($"{Convert.ToString(weather.DiffuseHorizontalRadiation[i + startDay * 24 + startTime])}");
+                    t.Add($"{Convert.ToString(weather.DryBulbTemp[i + startDay * 24 + startTime] + 273.15, CultureInfo.InvariantCulture)}");
+                    wet.Add($"{Convert.ToString(weather.AbsoluteHumidity[i + startDay * 24 + startTime], CultureInfo.InvariantCulture)}");
+                    diret.Add($"{Convert.ToString(weather.DirectNormalRadiation[i + startDay * 24 + startTime], CultureInfo.InvariantCulture)}");
+                    diffuset.Add($"{Convert.ToString(weather.DiffuseHorizontalRadiation[i + startDay * 24 + startTime], CultureInfo.InvariantCulture)}");
                     // Elevation and azimuth are converted from degrees to radians. The unit vector
                     // then has x = cos(el)cos(az), y = cos(el)sin(az) and z = sin(el); at 90°
                     // elevation it is (0 0 1).
@@ -119,7 +121,7 @@ namespace OutdoorPlus
                     var ex = Math.Cos(sunElevation) * Math.Cos(sunAzmuth);
                     var ey = Math.Cos(sunElevation) * Math.Sin(sunAzmuth);
                     var ez = Math.Sin(sunElevation);
-                    sunVecT.Add($"({ex} {ey} {ez})");
+                    sunVecT.Add(FormattableString.Invariant($"({ex} {ey} {ez})"));
                 }
                 // The step index serves as the entry key, so each file receives one "(time value)"
                 // row per hour, in order.
