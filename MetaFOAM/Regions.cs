@@ -11,31 +11,30 @@ namespace MetaFOAM
     /// </summary>
     public abstract class Region
     {
-        readonly STLMesh _mesh;
-
         protected Region(string name, RegionType type, Setting setting, STLMesh mesh = null)
         {
             Name = name;
             RegionType = type;
             Setting = setting;
-            _mesh = mesh;
+            SurfaceMesh = mesh;
         }
 
-        protected Region(Region other) : this(other.Name, other.RegionType, other.Setting.Copy(), other._mesh) { }
+        protected Region(Region other) : this(other.Name, other.RegionType, other.Setting.Copy(), other.SurfaceMesh) { }
 
         public string Name { get; }
         public RegionType RegionType { get; }
         public Setting Setting { get; }
 
-        protected STLMesh SurfaceMesh => _mesh;
+        /// <summary>The region's surface; a case sets the terrain's once it has extracted it.</summary>
+        protected internal STLMesh SurfaceMesh { get; internal set; }
 
         public IEnumerable<FileContainer> FileContainers
         {
             get
             {
                 var files = Setting.ToFileContainers();
-                if (_mesh == null) return files;
-                var stl = new MeshContainer(new Address(TopFolder.constant, "", new[] { "triSurface" }, Name + ".stl"), _mesh);
+                if (SurfaceMesh == null) return files;
+                var stl = new MeshContainer(new Address(TopFolder.constant, "", new[] { "triSurface" }, Name + ".stl"), SurfaceMesh);
                 return new FileContainer[] { stl }.Concat(files);
             }
         }

@@ -32,13 +32,8 @@ namespace MetaFOAM
                 throw new ArgumentException($"The path '{path}' must not contain '..'.");
         }
 
-        /// <summary>Deletes everything inside a folder and keeps the folder.</summary>
-        public static void ClearDirectory(string path)
-        {
-            var dir = new DirectoryInfo(path);
-            foreach (var f in dir.GetFiles()) f.Delete();
-            foreach (var d in dir.GetDirectories()) d.Delete(true);
-        }
+        /// <summary>Removes a folder with everything in it.</summary>
+        public static void ClearDirectory(string path) => Directory.Delete(path, true);
 
         /// <summary>Reads "(x y z)" or "x y z".</summary>
         public static bool TryParseVector(string text, out double x, out double y, out double z)

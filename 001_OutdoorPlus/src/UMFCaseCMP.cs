@@ -393,7 +393,7 @@ public class UMFCaseCMP : GH_BL
         // Set output data
         if (UmfCase is not null)
         {
-            DA.SetData(0, UmfCase.ModLogs.ToString());
+            DA.SetData(0, SBLogs.ToString());
             DA.SetData(1, UmfCase);
             DA.SetData(2, UmfCase.DomainBox);
             DA.SetData(3, UmfCase.RefinementBox);
