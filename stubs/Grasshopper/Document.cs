@@ -44,9 +44,15 @@ namespace Grasshopper.Kernel
             foreach (var c in _objects.OfType<GH_Component>()) foreach (var i in c.Params.Input) i.Sources.Remove(output);
         }
 
-        /// <summary>Marks the object and everything downstream of it for the next solution.</summary>
+        GH_Component _solving;
+
+        /// <summary>
+        /// Marks the object and everything downstream of it for the next solution. A component
+        /// that expires itself while it solves is not solved again for that.
+        /// </summary>
         public void Expire(IGH_DocumentObject obj)
         {
+            if (obj == _solving) return;
             lock (_expired)
             {
                 if (!_expired.Add(obj) && SolutionState != GH_SolutionState.Solving) return;
@@ -89,7 +95,9 @@ namespace Grasshopper.Kernel
                 foreach (var c in Ordered())
                 {
                     bool run; lock (_expired) run = _expired.Remove(c);
-                    if (run) c.ComputeData();
+                    if (!run) continue;
+                    _solving = c;
+                    try { c.ComputeData(); } finally { _solving = null; }
                 }
             }
             finally { SolutionState = GH_SolutionState.Completed; }
