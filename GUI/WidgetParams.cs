@@ -19,11 +19,14 @@ namespace GUI
 
         public bool Value => PersistentData.FirstOrDefault()?.Value ?? false;
 
-        /// <summary>Ticks or unticks the toggle, as a click on it does: the owner solves again with it.</summary>
+        /// <summary>
+        /// Ticks or unticks the toggle, as a click on it does: outside a solution (a scheduled
+        /// callback) the owner solves again with it; within one it takes effect at the next.
+        /// </summary>
         public void SetToggle(bool value)
         {
             SetPersistentData(value);
-            (Owner as GH_DocumentObject)?.ExpireSolution(false);
+            if (Owner is GH_DocumentObject owner && owner.OnPingDocument()?.SolutionState != GH_SolutionState.Solving) owner.ExpireSolution(false);
         }
 
         public override Guid ComponentGuid => new Guid("5E0B6A2C-4F1B-4B7A-9F43-0C6F4F7E3A11");
