@@ -10,7 +10,7 @@ using Grasshopper.Kernel;
 
 namespace Grasshopper.Kernel
 {
-    public class GH_Document
+    public partial class GH_Document
     {
         readonly List<IGH_DocumentObject> _objects = new List<IGH_DocumentObject>();
         readonly HashSet<IGH_DocumentObject> _expired = new HashSet<IGH_DocumentObject>();
@@ -174,7 +174,7 @@ namespace Grasshopper.Kernel
         void PerformLayout();
     }
 
-    public class GH_Attributes<T> : IGH_Attributes where T : IGH_DocumentObject
+    public partial class GH_Attributes<T> : IGH_Attributes where T : IGH_DocumentObject
     {
         public GH_Attributes(T owner) { Owner = owner; }
         public T Owner { get; }
@@ -241,7 +241,7 @@ namespace Grasshopper.Kernel.Attributes
 
 namespace Grasshopper.GUI.Canvas
 {
-    public class GH_Canvas
+    public partial class GH_Canvas
     {
         public GH_Document Document { get; set; }
         public void Invalidate() { }
@@ -251,7 +251,7 @@ namespace Grasshopper.GUI.Canvas
 
 namespace Grasshopper.GUI
 {
-    public class GH_CanvasMouseEvent : EventArgs
+    public partial class GH_CanvasMouseEvent : EventArgs
     {
         public PointF CanvasLocation { get; set; }
     }
@@ -259,7 +259,7 @@ namespace Grasshopper.GUI
 
 namespace Grasshopper
 {
-    public static class Instances
+    public static partial class Instances
     {
         public static GH_ComponentServer ComponentServer { get; } = new GH_ComponentServer();
         public static GUI.Canvas.GH_Canvas ActiveCanvas { get; set; }

@@ -102,7 +102,7 @@ namespace Grasshopper.Kernel
         public virtual void ClearRuntimeMessages() { lock (_messages) _messages.Clear(); }
     }
 
-    public interface IGH_Component : IGH_DocumentObject { }
+    public partial interface IGH_Component : IGH_DocumentObject { }
 
     public class GH_ComponentParamServer
     {

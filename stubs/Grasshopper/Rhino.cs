@@ -5,7 +5,7 @@ using System.Collections.Concurrent;
 
 namespace Rhino
 {
-    public static class RhinoApp
+    public static partial class RhinoApp
     {
         internal static readonly ConcurrentQueue<Action> UiQueue = new ConcurrentQueue<Action>();
         public static void InvokeOnUiThread(Delegate method, params object[] args) => UiQueue.Enqueue(() => method.DynamicInvoke(args));

@@ -63,7 +63,7 @@ namespace Grasshopper.Kernel
     using Grasshopper.Kernel.Types;
 
     /// <summary>Grasshopper's conversions: unwraps goo, converts numbers, text and geometry.</summary>
-    public static class GH_Convert
+    public static partial class GH_Convert
     {
         public static object Unwrap(object o) => o is IGH_Goo g ? g.ScriptVariable() : o;
 
