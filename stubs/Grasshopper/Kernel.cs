@@ -137,9 +137,9 @@ namespace Grasshopper.Kernel
         void VariableParameterMaintenance();
     }
 
-    public interface IGH_PreviewArgs { }
+    public interface IGH_PreviewArgs { Rhino.Display.DisplayPipeline Display { get; } }
 
-    public abstract class GH_Component : GH_ActiveObject, IGH_Component
+    public abstract partial class GH_Component : GH_ActiveObject, IGH_Component
     {
         protected GH_Component(string name, string nickname, string description, string category, string subCategory)
             : base(name, nickname, description, category, subCategory)
