@@ -33,6 +33,7 @@ namespace Example
             _loaded = true;
             Eto.Headless.HeadlessPlatform.Initialize();
             var dir = AppDomain.CurrentDomain.BaseDirectory;
+            int busy = GH_Document.BusyThreads();
             foreach (var file in Directory.GetFiles(dir, "*.gha").OrderBy(f => f))
             {
                 var asm = Assembly.LoadFrom(file);
@@ -40,6 +41,8 @@ namespace Example
                     ((GH_AssemblyPriority)Activator.CreateInstance(t)).PriorityLoad();
                 Instances.ComponentServer.AddComponents(asm);
             }
+            // What the priority loads started in the background (an update check) ends before the first solve.
+            for (var end = DateTime.UtcNow.AddSeconds(30); GH_Document.BusyThreads() > busy && DateTime.UtcNow < end;) System.Threading.Thread.Sleep(20);
         }
 
         static IEnumerable<Type> Types(Assembly asm)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -102,6 +103,36 @@ namespace Tests
             Assert.Equal(new object[] { Path.Combine(RepoDir, "new.ghx") }, Paths(def));
             Assert.False(File.Exists(Path.Combine(RepoDir, "old.gh")));
             Assert.Contains("\"c2\"", File.ReadAllText(Path.Combine(RepoDir, "template_list.json")));
+        }
+
+        /// <summary>Runs the example host as a new session (plug-ins loaded afresh) and gives what it printed.</summary>
+        string Session(string appData, string pressed)
+        {
+            var definition = Path.Combine(home, "empty.txt");
+            File.WriteAllText(definition, "");
+            var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Host.exe")}\" \"{definition}\"")
+            { UseShellExecute = false, RedirectStandardOutput = true };
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = appData;
+            start.EnvironmentVariables["GITHUB_API_URL"] = api.Url;
+            start.EnvironmentVariables["UPDATE_REPO_OWNER"] = "acme";
+            start.EnvironmentVariables["UPDATE_REPO_NAME"] = "plugin";
+            start.EnvironmentVariables["ETO_DIALOG_BUTTON"] = pressed;
+            using (var host = Process.Start(start))
+            {
+                var output = host.StandardOutput.ReadToEnd();
+                host.WaitForExit();
+                return output;
+            }
+        }
+
+        [Fact]
+        public void UpdateNoticeAtLoadShowsTheDialogUntilTheVersionIsSkipped()
+        {
+            api.Answers["/releases/latest"] = "{\"tag_name\":\"v99.0\",\"published_at\":\"2030-01-02T10:00:00Z\"}";
+            Assert.Contains("[dialog] ", Session(home, "Skip This Version"));
+            Assert.DoesNotContain("[dialog] ", Session(home, null));
+            api.Dispose();
+            Assert.DoesNotContain("[dialog] ", Session(Path.Combine(home, "other"), null));
         }
 
         [Fact]

@@ -131,7 +131,7 @@ namespace Grasshopper.Kernel
         }
 
         /// <summary>Pool threads at work: the background tasks that components started.</summary>
-        static int BusyThreads()
+        public static int BusyThreads()
         {
             ThreadPool.GetMaxThreads(out int maxW, out _); ThreadPool.GetAvailableThreads(out int availW, out _);
             return maxW - availW;
