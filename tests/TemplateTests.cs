@@ -53,6 +53,12 @@ namespace Tests
             return Host.Solve(text);
         }
 
+        /// <summary>Solves again until the component's background sync has given what is awaited.</summary>
+        static void SolveUntil(Example.Definition def, Func<bool> done)
+        {
+            for (var end = DateTime.UtcNow.AddSeconds(30); !done() && DateTime.UtcNow < end; Thread.Sleep(50)) def.Solve();
+        }
+
         List<object> Paths(Example.Definition def) => def.Outputs("t", "Template Paths");
 
         [Fact]
@@ -70,7 +76,9 @@ namespace Tests
         {
             Repository("c1", "Outdoor/wind.gh", "Outdoor/comfort.ghx", "README.md");
             var expected = new object[] { Path.Combine(RepoDir, "Outdoor/wind.gh"), Path.Combine(RepoDir, "Outdoor/comfort.ghx") };
-            Assert.Equal(expected, Paths(Solve("t = Select Template")));
+            var synced = Solve("t = Select Template");
+            SolveUntil(synced, () => Paths(synced).Count > 0);
+            Assert.Equal(expected, Paths(synced));
             Assert.Contains("\"c1\"", File.ReadAllText(Path.Combine(RepoDir, "template_list.json")));
             api.Dispose();
             var def = Solve("t = Select Template");
@@ -81,8 +89,8 @@ namespace Tests
         [Fact]
         public void MenuListsTheTemplatesAndPickingADownloadedOneOpensAndMergesIt()
         {
-            Repository("c1", "wind.gh", "comfort.ghx");
             Directory.CreateDirectory(RepoDir);
+            File.WriteAllText(Path.Combine(RepoDir, "template_list.json"), "{\"LastSyncedSha\":\"c1\",\"Files\":[\"wind.gh\",\"comfort.ghx\"]}");
             File.WriteAllText(Path.Combine(RepoDir, "wind.gh"), "");
             int messages = Eto.Headless.HeadlessPlatform.Messages.Count;
             // The menu statement fails when no item of that name is listed.
@@ -96,11 +104,13 @@ namespace Tests
         {
             Repository("c1", "old.gh");
             var def = Solve("t = Select Template");
+            SolveUntil(def, () => Paths(def).Count > 0);
             File.WriteAllText(Path.Combine(RepoDir, "old.gh"), "");
             Repository("c2", "new.ghx");
             def.Load("menu t 🔄 Force Refresh Main List");
-            def.Solve();
-            Assert.Equal(new object[] { Path.Combine(RepoDir, "new.ghx") }, Paths(def));
+            var expected = new object[] { Path.Combine(RepoDir, "new.ghx") };
+            SolveUntil(def, () => Paths(def).SequenceEqual(expected));
+            Assert.Equal(expected, Paths(def));
             Assert.False(File.Exists(Path.Combine(RepoDir, "old.gh")));
             Assert.Contains("\"c2\"", File.ReadAllText(Path.Combine(RepoDir, "template_list.json")));
         }
