@@ -1,5 +1,5 @@
 // Stand-in for Grasshopper's canvas side: attribute mouse/tooltip/render hooks, the capsule and palette
-// used to draw buttons, the font and cursor servers, canvas settings and the document's select/move
+// used to draw buttons, the font and cursor servers, canvas settings and the document's bounds/move
 // calls. Plain: nothing is drawn on a screen here; the canvas converts to a Windows Forms control
 // only when a popup menu is shown on it (a control needs a display).
 using System;
@@ -13,8 +13,6 @@ namespace Grasshopper.Kernel
 {
     public partial class GH_Document
     {
-        public void SelectAll() { }
-
         /// <summary>The union of the objects' attribute bounds; empty for an empty document.</summary>
         public RectangleF BoundingBox(bool includeParameters)
         {
