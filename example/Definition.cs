@@ -41,7 +41,12 @@ namespace Example
                     ((GH_AssemblyPriority)Activator.CreateInstance(t)).PriorityLoad();
                 Instances.ComponentServer.AddComponents(asm);
             }
-            // What the priority loads started in the background (an update check) ends before the first solve.
+            WaitForBackground(busy); // what the priority loads started (an update check) ends before the first solve
+        }
+
+        /// <summary>Waits (at most 30 s) until the pool threads set to work since `busy` was counted are done.</summary>
+        static void WaitForBackground(int busy)
+        {
             for (var end = DateTime.UtcNow.AddSeconds(30); GH_Document.BusyThreads() > busy && DateTime.UtcNow < end;) System.Threading.Thread.Sleep(20);
         }
 
@@ -199,11 +204,12 @@ namespace Example
 
         void Statement(string line)
         {
-            if (line.StartsWith("click ")) { Solve(); Click(line.Substring(6).Trim()); return; }
+            // What a click or menu pick starts in the background ends before the next statement.
+            if (line.StartsWith("click ")) { Solve(); int busy = GH_Document.BusyThreads(); Click(line.Substring(6).Trim()); WaitForBackground(busy); return; }
             if (line.StartsWith("menu "))
             {
                 var rest = line.Substring(5).Trim(); int sp = rest.IndexOf(' ');
-                Solve(); Menu(rest.Substring(0, sp), rest.Substring(sp + 1).Trim()); return;
+                Solve(); int busy = GH_Document.BusyThreads(); Menu(rest.Substring(0, sp), rest.Substring(sp + 1).Trim()); WaitForBackground(busy); return;
             }
             int wire = line.IndexOf("<-", StringComparison.Ordinal);
             if (wire > 0)
