@@ -10,7 +10,7 @@ using Grasshopper.Kernel;
 
 namespace Grasshopper.Kernel
 {
-    public class GH_Document
+    public partial class GH_Document
     {
         readonly List<IGH_DocumentObject> _objects = new List<IGH_DocumentObject>();
         readonly HashSet<IGH_DocumentObject> _expired = new HashSet<IGH_DocumentObject>();
@@ -139,7 +139,7 @@ namespace Grasshopper.Kernel
         }
 
         /// <summary>Pool threads at work: the background tasks that components started.</summary>
-        static int BusyThreads()
+        public static int BusyThreads()
         {
             ThreadPool.GetMaxThreads(out int maxW, out _); ThreadPool.GetAvailableThreads(out int availW, out _);
             return maxW - availW;
@@ -183,7 +183,7 @@ namespace Grasshopper.Kernel
         void PerformLayout();
     }
 
-    public class GH_Attributes<T> : IGH_Attributes where T : IGH_DocumentObject
+    public partial class GH_Attributes<T> : IGH_Attributes where T : IGH_DocumentObject
     {
         public GH_Attributes(T owner) { Owner = owner; }
         public T Owner { get; }
@@ -250,7 +250,7 @@ namespace Grasshopper.Kernel.Attributes
 
 namespace Grasshopper.GUI.Canvas
 {
-    public class GH_Canvas
+    public partial class GH_Canvas
     {
         public GH_Document Document { get; set; }
         public void Invalidate() { }
@@ -260,7 +260,7 @@ namespace Grasshopper.GUI.Canvas
 
 namespace Grasshopper.GUI
 {
-    public class GH_CanvasMouseEvent : EventArgs
+    public partial class GH_CanvasMouseEvent : EventArgs
     {
         public PointF CanvasLocation { get; set; }
     }
@@ -268,7 +268,7 @@ namespace Grasshopper.GUI
 
 namespace Grasshopper
 {
-    public static class Instances
+    public static partial class Instances
     {
         public static GH_ComponentServer ComponentServer { get; } = new GH_ComponentServer();
         public static GUI.Canvas.GH_Canvas ActiveCanvas { get; set; }
