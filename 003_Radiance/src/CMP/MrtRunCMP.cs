@@ -94,7 +94,7 @@ namespace Radiance.CMP
                 "Run Radiance/EnergyPlus natively or via the bundled radiance-energyplus Docker image. " +
                 "Only relevant when MRT Settings enables Radiance Reflections or EnergyPlus Surfaces.",
                 this, null, "Native",
-                displayTransform: s => s switch { "Native" => "🖥 Native", "Docker" => "🐳 Docker", _ => s }));
+                displayOverride: s => s switch { "Native" => "🖥 Native", "Docker" => "🐳 Docker", _ => s }));
             pManager[6].Optional = true;
         }
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -166,9 +166,9 @@ namespace Radiance.CMP
                 // Parse the EPW on the GH thread so the worker doesn't parse it.
                 Weather weather;
                 try { weather = new Weather(epw); } catch (Exception ex) { Error("Failed to parse EPW: " + ex.Message); return; }
-                // A working directory is only required for the reflections path; when blank it
-                // falls back to <UserProfile>\Eddy3D\MRT, the parent of the cache directory.
-                if (settings.ComputeReflectionsAndDiffuseRadiation && string.IsNullOrWhiteSpace(folder))
+                // A working directory is only required for the reflections and EnergyPlus paths; when
+                // blank it falls back to <UserProfile>\Eddy3D\MRT, the parent of the cache directory.
+                if ((settings.ComputeReflectionsAndDiffuseRadiation || settings.ComputeSurfaceTemperatureEnergyPlus) && string.IsNullOrWhiteSpace(folder))
                     folder = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), "Eddy3D", "MRT");
 
                 _running = true; _pendingError = null; _pendingCanceled = false;

@@ -12,7 +12,7 @@ namespace Radiance.Engines
     {
         /// <summary>The installed engines' folders (Install Engines), then PATH.</summary>
         static string SearchPath => string.Join(Path.PathSeparator.ToString(),
-            ToolPaths.RadianceBinDir, Path.GetDirectoryName(ToolPaths.EnergyPlusExe ?? ""), Environment.GetEnvironmentVariable("PATH"));
+            ToolPaths.RadianceBinDir, ToolPaths.EnergyPlusExe == null ? "" : Path.GetDirectoryName(ToolPaths.EnergyPlusExe), Environment.GetEnvironmentVariable("PATH"));
 
         /// <summary>The full path of a program in an installed engine's folder or on PATH, or null.</summary>
         public static string Find(string name)
