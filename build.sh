@@ -37,7 +37,7 @@ x() { if [ -n "${DISPLAY:-}" ] || ! command -v xvfb-run >/dev/null; then "$@"; e
 case "${1:-test}" in
   deps) deps; gmsh_link ;;
   build) deps; gmsh_link; tools; dotnet build Microclimate.sln ;;
-  test) deps; gmsh_link; tools; x dotnet test Microclimate.sln ;;
+  test) deps; gmsh_link; HOME=/tmp/microclimate-tests/home gmsh_link; tools; x dotnet test Microclimate.sln ;;
   host) gmsh_link; tools; dotnet build example/Example.csproj -v q -nologo 1>&2; x mono example/bin/Debug/Host.exe "$2" ;;
   *) echo "usage: build.sh deps|build|test|host <definition>"; exit 2 ;;
 esac
