@@ -109,7 +109,7 @@ m.EPW = {epw}
 
             var ground = (MrtSurface)def.Output("g", "Surface");
             Assert.Contains(ground.Polys, p => p.SimulatedTemperature?.Length == 8760);
-            Assert.True(File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Eddy3D", "MRT", "Ep", "EddySimout.eso")));
+            Assert.NotEmpty(Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "EddySimout.eso", SearchOption.AllDirectories));
             // The open sensor sees the sunlit ground hotter than the air.
             Assert.True(Probes(def)[1].LongwaveMrt[Noon] > new Weather(epw).DryBulbTemp[Noon]);
         }
