@@ -243,6 +243,8 @@ namespace MetaFOAM
         public string WriteCase()
         {
             var log = new StringBuilder();
+            // Each region's constant folder, which the meshing scripts move the region's mesh into.
+            foreach (var r in Regions) Directory.CreateDirectory(Path.Combine(CaseDir, "constant", r.Name));
             foreach (var file in FileContainers)
             {
                 var path = Path.Combine(new[] { CaseDir }.Concat(file.Address.ToString().Split('/')).ToArray());

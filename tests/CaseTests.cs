@@ -21,7 +21,7 @@ namespace Tests
         }
 
         /// <summary>Regions as a user makes them (wind along X, a building and a vegetation box), a Box Domain and an Outdoor+ Case `c` in dir.</summary>
-        static string CaseDefinition(string dir, string name = "demo", string building = "box 0,0,0 10,10,20", string vegetation = "box 20,0,0 30,10,8", string domain = "box.Front Extension = 50\nbox.Back Extension = 100\nbox.Side Extension = 40\nbox.Top Extension = 60\nbox.Refinement Box Extension = 10") =>
+        internal static string CaseDefinition(string dir, string name = "demo", string building = "box 0,0,0 10,10,20", string vegetation = "box 20,0,0 30,10,8", string domain = "box.Front Extension = 50\nbox.Back Extension = 100\nbox.Side Extension = 40\nbox.Top Extension = 60\nbox.Refinement Box Extension = 10") =>
             "abl = ABL Condition\nabl.Wind Speed = 3\nabl.Wind Direction = 1,0,0\nair = Air Region\nair.ABL Settings <- abl.ABL Settings\n"
             + "m1 = Building Material\nm1.Material = Hamstad5Brick\nm2 = Building Material\nm2.Material = HamstadPlaster\n"
             + $"b = Building Region\nb.Building Mesh = {building}\nb.Outer Material <- m1.Material Settings\nb.Inner Material <- m2.Material Settings\n"

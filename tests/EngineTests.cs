@@ -20,7 +20,7 @@ namespace Tests
         }
 
         /// <summary>Runs the action with the repository's stubs/bin (docker and OpenFOAM stand-ins) first on PATH.</summary>
-        private static void WithStubsOnPath(Action action)
+        internal static void WithStubsOnPath(Action action)
         {
             var dir = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "stubs", "bin", "docker")))

@@ -154,6 +154,7 @@ namespace OutdoorPlus
                     try { umfCase.EnsureInitialRegionBackups(); }
                     catch (Exception bex) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Backup failed: " + bex.Message); }
                     logs = umfCase.RunMeshingBlueCFD(parallel);
+                    File.WriteAllText(Path.Combine(umfCase.CaseDir, "prepareLog.txt"), logs);
                     Analytics.TrackMeshCase("BlueCFD", "outdoor+");
                     ResetInput("Prepare");
                 }
@@ -174,6 +175,7 @@ namespace OutdoorPlus
                     try { umfCase.EnsureInitialRegionBackups(); }
                     catch (Exception bex) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Backup failed: " + bex.Message); }
                     logs = umfCase.RunMeshingWSL(parallel);
+                    File.WriteAllText(Path.Combine(umfCase.CaseDir, "prepareLog.txt"), logs);
                     Analytics.TrackMeshCase("WSL", "outdoor+");
                     ResetInput("Prepare");
                 }
@@ -194,6 +196,7 @@ namespace OutdoorPlus
                     try { umfCase.EnsureInitialRegionBackups(); }
                     catch (Exception bex) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Backup failed: " + bex.Message); }
                     logs = umfCase.RunMeshingDocker(parallel);
+                    File.WriteAllText(Path.Combine(umfCase.CaseDir, "prepareLog.txt"), logs);
                     Analytics.TrackMeshCase("Docker", "outdoor+");
                     ResetInput("Prepare");
                 }
