@@ -80,6 +80,7 @@ namespace OutdoorPlus.CMP.Simulation
                 var target = reader.GetInt32("ResidualViewerTarget");
                 // Unknown stored values are ignored and the default target is kept.
                 if (Enum.IsDefined(typeof(ResidualViewerTarget), target)) _viewerTarget = (ResidualViewerTarget)target;
+                UpdateStatusLabel();
             }
             return base.Read(reader);
         }

@@ -134,6 +134,9 @@ namespace OutdoorPlus.CMP.Visualization
             // Notify Grasshopper of the changes
             Params.OnParametersChanged();
             outputsInitialized = true;
+            // A component can't expire itself while it solves: the solution that fills the new
+            // outputs is scheduled after this one.
+            OnPingDocument()?.ScheduleSolution(1, _ => ExpireSolution(false));
         }
 
         /// <summary>
@@ -206,16 +209,15 @@ namespace OutdoorPlus.CMP.Visualization
         }
 
         /// <summary>
-        /// Gathers the faces of every cell found in the tree, drops duplicates and builds one mesh
-        /// from them.
+        /// Gathers the faces of every listed cell, drops duplicates and builds one mesh from them.
         /// </summary>
-        private Mesh ProcessCellsField(DataTree<GH_Integer> cellIndices, UMFMesh mesh)
+        private Mesh ProcessCellsField(List<int> cellIndices, UMFMesh mesh)
         {
             List<int> faceIndices = new List<int>();
-            foreach (var item in cellIndices.AllData())
+            foreach (var item in cellIndices)
             {
                 // Cells with no entry in the mesh's cell map add nothing.
-                if (mesh.CellIndices.TryGetValue(item.Value, out var faces))
+                if (mesh.CellIndices.TryGetValue(item, out var faces))
                     faceIndices.AddRange(faces);
             }
 
@@ -263,12 +265,8 @@ namespace OutdoorPlus.CMP.Visualization
             if (!outputsInitialized)
             {
                 SetupOutputs(setsPath);
-                ExpireSolution(true);
                 return;
             }
-
-            // Precompute cell faces tree only if cell fields are present
-            DataTree<GH_Integer> precomputedCellFaces = null;
 
             for (int i = 0; i < Params.Output.Count; i++)
             {
@@ -286,12 +284,9 @@ namespace OutdoorPlus.CMP.Visualization
                     }
                     else if (cellsFields.Contains(fieldName))
                     {
-                        // The cell-face tree is built at most once per solve and reused by every
-                        // cell output.
-                        precomputedCellFaces ??= BuildCellFacesTree(mesh);
-                        // The tree is built from all cells of the mesh, so the indices read from
-                        // this file are not used for cell outputs.
-                        Mesh cellMesh = ProcessCellsField(precomputedCellFaces, mesh);
+                        // The cell-face map is read once, when the first cell output needs it.
+                        if (mesh.CellIndices.Count == 0) mesh.LoadCellsData(regionName, int.MaxValue, 0);
+                        Mesh cellMesh = ProcessCellsField(indices, mesh);
                         DA.SetData(i, cellMesh);
                     }
                     else if (pointsFields.Contains(fieldName))
