@@ -82,6 +82,16 @@ namespace GUI
             (Owner as GH_DocumentObject)?.ExpireSolution(true);
         }
 
+        /// <summary>The chosen options, kept with the document.</summary>
+        public override string SaveData() => string.Join("\n", Options.Where(o => o.Value).Select(o => o.Key));
+
+        public override void LoadData(string data)
+        {
+            var chosen = data.Split('\n');
+            foreach (var k in _names) Options[k] = chosen.Contains(k);
+            if (!MultiSelect && chosen[0].Length > 0) SetPersistentData(chosen[0]);
+        }
+
         protected override void CollectPersistentData()
         {
             var ticked = Options.Where(o => o.Value).Select(o => o.Key).ToList();

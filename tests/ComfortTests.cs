@@ -55,9 +55,11 @@ namespace Tests
             var chunk = new GH_LooseChunk("component");
             def.Components["p"].Write(chunk);
             Assert.Equal("PET", chunk.GetString("ActiveMetric"));
-            var reread = Example.Definition.Create("Thermal Comfort");
-            reread.Read(chunk);
-            Assert.Contains("Climate", reread.Params.Input.Select(i => i.Name));
+            var reread = new Example.Definition();
+            reread.Add("p", "Thermal Comfort").Read(chunk);
+            Assert.Contains("Climate", reread.Components["p"].Params.Input.Select(i => i.Name));
+            reread.Solve();
+            Assert.Contains("Core Temperature", (string)reread.Output("p", "Details"));
         }
 
         [Fact]

@@ -168,6 +168,19 @@ namespace Grasshopper.Kernel
         public virtual void DrawViewportWires(IGH_PreviewArgs args) { }
         public virtual Rhino.Geometry.BoundingBox ClippingBox => Rhino.Geometry.BoundingBox.Empty;
         public override void CreateAttributes() { m_attributes = new Attributes.GH_ComponentAttributes(this); }
+        /// <summary>Stores the inputs' persistent data by position, as the document keeps it.</summary>
+        public override bool Write(GH_IWriter writer)
+        {
+            for (int i = 0; i < Params.Input.Count; i++)
+                if (Params.Input[i] is IGH_PersistentData p) writer.SetString("input" + i, p.SaveData());
+            return true;
+        }
+        public override bool Read(GH_IReader reader)
+        {
+            for (int i = 0; i < Params.Input.Count; i++)
+                if (Params.Input[i] is IGH_PersistentData p && reader.ItemExists("input" + i)) p.LoadData(reader.GetString("input" + i));
+            return true;
+        }
     }
 
     public interface IGH_DataAccess

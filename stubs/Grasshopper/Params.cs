@@ -69,8 +69,17 @@ namespace Grasshopper.Kernel
         public override Guid ComponentGuid => GetType().GUID;
     }
 
-    public abstract class GH_PersistentParam<T> : GH_Param<T> where T : class, IGH_Goo
+    /// <summary>An input whose persistent data is stored with the document.</summary>
+    public interface IGH_PersistentData
     {
+        string SaveData();
+        void LoadData(string data);
+    }
+
+    public abstract class GH_PersistentParam<T> : GH_Param<T>, IGH_PersistentData where T : class, IGH_Goo
+    {
+        public virtual string SaveData() => string.Join("\n", PersistentData.AllData(true).Select(g => GH_Convert.Describe(g.ScriptVariable())));
+        public virtual void LoadData(string data) => SetPersistentData(data.Length == 0 ? new object[0] : data.Split('\n'));
         protected GH_PersistentParam(string name, string nickname, string description, string category, string subcategory, GH_ParamAccess access = GH_ParamAccess.item)
             : base(name, nickname, description, category, subcategory, access) { }
         public GH_Structure<T> PersistentData { get; } = new GH_Structure<T>();
