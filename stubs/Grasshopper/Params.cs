@@ -145,6 +145,17 @@ namespace Grasshopper.Kernel
             if (defaults != null) SetDefaults(p, defaults);
             return i;
         }
+        public int AddNumberParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Number>(n, k, d, a, null);
+        public int AddIntegerParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Integer>(n, k, d, a, null);
+        public int AddBooleanParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Boolean>(n, k, d, a, null);
+        public int AddTextParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_String>(n, k, d, a, null);
+        public int AddPointParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Point>(n, k, d, a, null);
+        public int AddVectorParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Vector>(n, k, d, a, null);
+        public int AddBoxParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Box>(n, k, d, a, null);
+        public int AddMeshParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Mesh>(n, k, d, a, null);
+        public int AddBrepParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Brep>(n, k, d, a, null);
+        public int AddCurveParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Curve>(n, k, d, a, null);
+        public int AddGenericParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_GenericObject>(n, k, d, a, null);
         static void SetDefaults(IGH_Param p, object[] defaults)
         {
             var m = p.GetType().GetMethod("SetPersistentData", new[] { typeof(object[]) });
@@ -159,49 +170,19 @@ namespace Grasshopper.Kernel
     {
         internal GH_InputParamManager(GH_Component owner) : base(owner, owner.Params.Input) { }
         static object[] D(object v) => new[] { v };
-        public int AddNumberParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Number>(n, k, d, a, null);
         public int AddNumberParameter(string n, string k, string d, GH_ParamAccess a, double v) => Add<Parameters.Param_Number>(n, k, d, a, D(v));
         public int AddNumberParameter(string n, string k, string d, GH_ParamAccess a, IEnumerable<double> v) => Add<Parameters.Param_Number>(n, k, d, a, v.Cast<object>().ToArray());
-        public int AddIntegerParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Integer>(n, k, d, a, null);
         public int AddIntegerParameter(string n, string k, string d, GH_ParamAccess a, int v) => Add<Parameters.Param_Integer>(n, k, d, a, D(v));
         public int AddIntegerParameter(string n, string k, string d, GH_ParamAccess a, IEnumerable<int> v) => Add<Parameters.Param_Integer>(n, k, d, a, v.Cast<object>().ToArray());
-        public int AddBooleanParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Boolean>(n, k, d, a, null);
         public int AddBooleanParameter(string n, string k, string d, GH_ParamAccess a, bool v) => Add<Parameters.Param_Boolean>(n, k, d, a, D(v));
-        public int AddTextParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_String>(n, k, d, a, null);
         public int AddTextParameter(string n, string k, string d, GH_ParamAccess a, string v) => Add<Parameters.Param_String>(n, k, d, a, D(v));
-        public int AddPointParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Point>(n, k, d, a, null);
         public int AddPointParameter(string n, string k, string d, GH_ParamAccess a, Rhino.Geometry.Point3d v) => Add<Parameters.Param_Point>(n, k, d, a, D(v));
-        public int AddVectorParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Vector>(n, k, d, a, null);
         public int AddVectorParameter(string n, string k, string d, GH_ParamAccess a, Rhino.Geometry.Vector3d v) => Add<Parameters.Param_Vector>(n, k, d, a, D(v));
-        public int AddBoxParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Box>(n, k, d, a, null);
-        public int AddMeshParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Mesh>(n, k, d, a, null);
-        public int AddBrepParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Brep>(n, k, d, a, null);
-        public int AddCurveParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Curve>(n, k, d, a, null);
-        public int AddLineParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Line>(n, k, d, a, null);
-        public int AddPlaneParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Plane>(n, k, d, a, null);
-        public int AddGeometryParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Geometry>(n, k, d, a, null);
-        public int AddGenericParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_GenericObject>(n, k, d, a, null);
-        public int AddColourParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Colour>(n, k, d, a, null);
     }
 
     public class GH_OutputParamManager : GH_ParamManager
     {
         internal GH_OutputParamManager(GH_Component owner) : base(owner, owner.Params.Output) { }
-        public int AddNumberParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Number>(n, k, d, a, null);
-        public int AddIntegerParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Integer>(n, k, d, a, null);
-        public int AddBooleanParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Boolean>(n, k, d, a, null);
-        public int AddTextParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_String>(n, k, d, a, null);
-        public int AddPointParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Point>(n, k, d, a, null);
-        public int AddVectorParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Vector>(n, k, d, a, null);
-        public int AddBoxParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Box>(n, k, d, a, null);
-        public int AddMeshParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Mesh>(n, k, d, a, null);
-        public int AddBrepParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Brep>(n, k, d, a, null);
-        public int AddCurveParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Curve>(n, k, d, a, null);
-        public int AddLineParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Line>(n, k, d, a, null);
-        public int AddPlaneParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Plane>(n, k, d, a, null);
-        public int AddGeometryParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Geometry>(n, k, d, a, null);
-        public int AddGenericParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_GenericObject>(n, k, d, a, null);
-        public int AddColourParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Colour>(n, k, d, a, null);
     }
     }
 }
