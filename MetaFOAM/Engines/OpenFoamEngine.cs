@@ -26,6 +26,33 @@ namespace MetaFOAM
         string RunHeadless(EngineRunContext context, List<string> commands, int timeoutMin, string fileName = null);
     }
 
+    /// <summary>An engine that runs the case scripts through one launcher command.</summary>
+    public abstract class ScriptEngine : IOpenFoamEngine
+    {
+        public abstract IEnumerable<string> GetEnvPreamble(EngineRunContext context);
+
+        /// <summary>Writes the commands as a script in the case folder and returns its path.</summary>
+        public abstract string WriteScript(EngineRunContext context, List<string> commands, string fileName);
+
+        public abstract ProcessStartInfo StartInfo(EngineRunContext context, string scriptPath);
+
+        protected abstract bool IsInstalled(out string details);
+
+        public string RunHeadless(EngineRunContext context, List<string> commands, int timeoutMin, string fileName = null)
+            => EngineProcess.Capture(StartInfo(context, WriteScript(context, commands, fileName)), TimeSpan.FromMinutes(timeoutMin), out _);
+
+        public string RunInteractive(EngineRunContext context, List<string> commands, string fileName)
+            => EngineProcess.Show(StartInfo(context, WriteScript(context, commands, fileName)));
+
+        public bool IsAvailable(ref string reason)
+        {
+            if (IsInstalled(out var details))
+                return true;
+            reason = details;
+            return false;
+        }
+    }
+
     public class EngineRunContext
     {
         public EngineRunContext(string caseDir, OpenFoamInstallProfile profile)

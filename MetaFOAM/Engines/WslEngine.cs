@@ -9,7 +9,7 @@ namespace MetaFOAM
     /// Runs the case scripts in OpenFOAM inside WSL:
     /// <c>wsl.exe -d Ubuntu-20.04 -- bash -lc "bash '/mnt/c/…/&lt;script&gt;'"</c>.
     /// </summary>
-    public class WslEngine : IOpenFoamEngine
+    public class WslEngine : ScriptEngine
     {
         /// <summary>wsl.exe, through Sysnative when a 32-bit host cannot see the 64-bit System32.</summary>
         public static string WslExe
@@ -31,17 +31,17 @@ namespace MetaFOAM
 
         private static string Quote(string s) => "'" + s.Replace("'", "'\\''") + "'";
 
-        public IEnumerable<string> GetEnvPreamble(EngineRunContext context)
+        public override IEnumerable<string> GetEnvPreamble(EngineRunContext context)
         {
             yield return $"source {context.Profile.BashrcPath}";
             yield return $"cd {Quote(ToWslPath(context.CaseDir))}";
         }
 
         /// <summary>Writes the commands as a bash script (whatever its name) in the case folder.</summary>
-        public string WriteScript(EngineRunContext context, List<string> commands, string fileName)
+        public override string WriteScript(EngineRunContext context, List<string> commands, string fileName)
             => EngineProcess.WriteScript(context.CaseDir, fileName ?? "Headless.sh", commands, "\n");
 
-        public ProcessStartInfo StartInfo(EngineRunContext context, string scriptPath)
+        public override ProcessStartInfo StartInfo(EngineRunContext context, string scriptPath)
         {
             var psi = new ProcessStartInfo { FileName = WslExe, WorkingDirectory = context.CaseDir };
             psi.ArgumentList.Add("-d");
@@ -53,18 +53,6 @@ namespace MetaFOAM
             return psi;
         }
 
-        public string RunHeadless(EngineRunContext context, List<string> commands, int timeoutMin, string fileName = null)
-            => EngineProcess.Capture(StartInfo(context, WriteScript(context, commands, fileName)), TimeSpan.FromMinutes(timeoutMin), out _);
-
-        public string RunInteractive(EngineRunContext context, List<string> commands, string fileName)
-            => EngineProcess.Show(StartInfo(context, WriteScript(context, commands, fileName)));
-
-        public bool IsAvailable(ref string reason)
-        {
-            if (EngineInstallationProbe.IsWslInstalled(out var details))
-                return true;
-            reason = details;
-            return false;
-        }
+        protected override bool IsInstalled(out string details) => EngineInstallationProbe.IsWslInstalled(out details);
     }
 }
