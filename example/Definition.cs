@@ -20,6 +20,8 @@ namespace Example
         public GH_Document Document { get; } = new GH_Document();
         public Dictionary<string, GH_Component> Components { get; } = new Dictionary<string, GH_Component>();
         public string BaseDirectory { get; set; } = Directory.GetCurrentDirectory();
+        /// <summary>Pool threads at work before this definition: above it is the work its plug-ins started.</summary>
+        readonly int _busy = GH_Document.BusyThreads();
 
         public Definition()
         {
@@ -33,7 +35,6 @@ namespace Example
             _loaded = true;
             Eto.Headless.HeadlessPlatform.Initialize();
             var dir = AppDomain.CurrentDomain.BaseDirectory;
-            int busy = GH_Document.BusyThreads();
             foreach (var file in Directory.GetFiles(dir, "*.gha").OrderBy(f => f))
             {
                 var asm = Assembly.LoadFrom(file);
@@ -41,13 +42,6 @@ namespace Example
                     ((GH_AssemblyPriority)Activator.CreateInstance(t)).PriorityLoad();
                 Instances.ComponentServer.AddComponents(asm);
             }
-            WaitForBackground(busy); // what the priority loads started (an update check) ends before the first solve
-        }
-
-        /// <summary>Waits (at most 30 s) until the pool threads set to work since `busy` was counted are done.</summary>
-        static void WaitForBackground(int busy)
-        {
-            for (var end = DateTime.UtcNow.AddSeconds(30); GH_Document.BusyThreads() > busy && DateTime.UtcNow < end;) System.Threading.Thread.Sleep(20);
         }
 
         static IEnumerable<Type> Types(Assembly asm)
@@ -204,12 +198,12 @@ namespace Example
 
         void Statement(string line)
         {
-            // What a click or menu pick starts in the background ends before the next statement.
-            if (line.StartsWith("click ")) { Solve(); int busy = GH_Document.BusyThreads(); Click(line.Substring(6).Trim()); WaitForBackground(busy); return; }
+            // What a click or menu pick starts in the background ends in the solve that begins the next statement.
+            if (line.StartsWith("click ")) { Solve(); Click(line.Substring(6).Trim()); return; }
             if (line.StartsWith("menu "))
             {
                 var rest = line.Substring(5).Trim(); int sp = rest.IndexOf(' ');
-                Solve(); int busy = GH_Document.BusyThreads(); Menu(rest.Substring(0, sp), rest.Substring(sp + 1).Trim()); WaitForBackground(busy); return;
+                Solve(); Menu(rest.Substring(0, sp), rest.Substring(sp + 1).Trim()); return;
             }
             int wire = line.IndexOf("<-", StringComparison.Ordinal);
             if (wire > 0)
@@ -228,8 +222,8 @@ namespace Example
 
         static (string, string) Split(string s) { int dot = s.IndexOf('.'); return (s.Substring(0, dot), s.Substring(dot + 1)); }
 
-        /// <summary>Solves the document, then runs what was queued until nothing is left.</summary>
-        public void Solve() => Document.SolveUntilIdle();
+        /// <summary>Solves the document, then runs what was queued until nothing is left and the plug-ins' background work is done.</summary>
+        public void Solve() => Document.SolveUntilIdle(_busy);
 
         /// <summary>Every output as `id.Output = item`, then each component's Message and runtime messages.</summary>
         public IEnumerable<string> Report()

@@ -122,10 +122,9 @@ namespace Grasshopper.Kernel
             return any;
         }
 
-        /// <summary>Solves, then runs what was queued until nothing is left and no background work runs.</summary>
-        public void SolveUntilIdle(int timeoutMs = 600000)
+        /// <summary>Solves, then runs what was queued until nothing is left and no more than `baseline` pool threads work.</summary>
+        public void SolveUntilIdle(int baseline, int timeoutMs = 600000)
         {
-            int baseline = BusyThreads();
             NewSolution(false);
             var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
             int quiet = 0;
