@@ -80,8 +80,7 @@ namespace Example
                 return;
             }
             var values = text.Split(new[] { " ; " }, StringSplitOptions.None).Select(v => Parse(p.Type, v.Trim())).ToArray();
-            var m = p.GetType().GetMethod("SetPersistentData", new[] { typeof(object[]) }) ?? throw new ArgumentException($"'{input}' takes no values");
-            m.Invoke(p, new object[] { values });
+            (p as IGH_PersistentData ?? throw new ArgumentException($"'{input}' takes no values")).SetPersistentData(values);
             Document.Expire(Components[id]);
         }
 

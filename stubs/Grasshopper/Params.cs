@@ -72,6 +72,7 @@ namespace Grasshopper.Kernel
     /// <summary>An input whose persistent data is stored with the document.</summary>
     public interface IGH_PersistentData
     {
+        void SetPersistentData(params object[] values);
         string SaveData();
         void LoadData(string data);
     }
@@ -142,7 +143,7 @@ namespace Grasshopper.Kernel
         protected int Add<P>(string name, string nick, string desc, GH_ParamAccess access, object[] defaults) where P : IGH_Param, new()
         {
             var p = new P(); int i = AddParameter(p, name, nick, desc, access);
-            if (defaults != null) SetDefaults(p, defaults);
+            if (defaults != null) ((IGH_PersistentData)p).SetPersistentData(defaults);
             return i;
         }
         public int AddNumberParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Number>(n, k, d, a, null);
@@ -156,11 +157,6 @@ namespace Grasshopper.Kernel
         public int AddBrepParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Brep>(n, k, d, a, null);
         public int AddCurveParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_Curve>(n, k, d, a, null);
         public int AddGenericParameter(string n, string k, string d, GH_ParamAccess a) => Add<Parameters.Param_GenericObject>(n, k, d, a, null);
-        static void SetDefaults(IGH_Param p, object[] defaults)
-        {
-            var m = p.GetType().GetMethod("SetPersistentData", new[] { typeof(object[]) });
-            m?.Invoke(p, new object[] { defaults });
-        }
     }
 
     // Grasshopper nests the two managers in GH_Component (GH_Component.GH_InputParamManager).
