@@ -53,12 +53,8 @@ namespace Grasshopper.Kernel
         public void Expire(IGH_DocumentObject obj)
         {
             if (obj == _solving) return;
-            lock (_expired)
-            {
-                if (!_expired.Add(obj) && SolutionState != GH_SolutionState.Solving) return;
-            }
-            if (obj is GH_Component c)
-                foreach (var d in Downstream(c)) lock (_expired) _expired.Add(d);
+            IEnumerable<IGH_DocumentObject> marked = obj is GH_Component c ? Downstream(c).Prepend(c) : new[] { obj };
+            lock (_expired) _expired.UnionWith(marked);
         }
 
         IEnumerable<GH_Component> Downstream(GH_Component c)
