@@ -201,7 +201,7 @@ namespace MetaFOAM
             }
         }
 
-        static string Vector(Vec3 v) => "(" + Util.Format(v.X) + " " + Util.Format(v.Y) + " " + Util.Format(v.Z) + ")";
+        static string Vector(Vec3 v) => Util.FormatVector(v.X, v.Y, v.Z);
 
         /// <summary>The domain as one block of cells of the cell size, its faces the patches front (inlet), back, sides, top and ground.</summary>
         Setting BlockMeshDict()

@@ -75,7 +75,7 @@ namespace MetaFOAM
         public Value(string keyword, double[] vector)
         {
             _keyword = keyword;
-            _text = "(" + string.Join(" ", vector.Select(Util.Format)) + ")";
+            _text = Util.FormatVector(vector);
         }
 
         public Value(string keyword, double scalar)

@@ -14,6 +14,9 @@ namespace MetaFOAM
 
         internal static string Format(double d) => d.ToString("R", CultureInfo.InvariantCulture);
 
+        /// <summary>An OpenFOAM vector: "(x y z)".</summary>
+        internal static string FormatVector(params double[] v) => "(" + string.Join(" ", v.Select(Format)) + ")";
+
         /// <summary>Throws when a name is unsafe as a file name or shell token (only letters, digits, '_', '-', '.').</summary>
         public static void ValidateIdentifier(string name)
         {
