@@ -13,13 +13,6 @@ namespace Tests
 {
     public class CaseTests
     {
-        static string TempDir()
-        {
-            var d = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(d);
-            return d;
-        }
-
         /// <summary>Regions as a user makes them (wind along X, a building and a vegetation box), a Box Domain and an Outdoor+ Case `c` in dir.</summary>
         internal static string CaseDefinition(string dir, string name = "demo", string building = "box 0,0,0 10,10,20", string vegetation = "box 20,0,0 30,10,8", string domain = "box.Front Extension = 50\nbox.Back Extension = 100\nbox.Side Extension = 40\nbox.Top Extension = 60\nbox.Refinement Box Extension = 10") =>
             "abl = ABL Condition\nabl.Wind Speed = 3\nabl.Wind Direction = 1,0,0\nair = Air Region\nair.ABL Settings <- abl.ABL Settings\n"
@@ -42,7 +35,7 @@ namespace Tests
         [Fact]
         public void WriteWritesTheCaseAndGivesItsDomainAndMeshes()
         {
-            var dir = TempDir();
+            var dir = Host.TempDir();
             var def = Host.Solve(CaseDefinition(dir) + "c.Write = true\nmenu c 📋 Copy Case Path");
             var caseDir = Path.Combine(dir, "demo");
 
@@ -63,7 +56,7 @@ namespace Tests
         [Fact]
         public void ReadBuildsTheCaseWithoutWritingAndClearRemovesTheFolder()
         {
-            var dir = TempDir();
+            var dir = Host.TempDir();
             var def = Host.Solve(CaseDefinition(dir) + "c.Read Case = true");
             Assert.IsType<OutdoorPlusCase>(def.Output("c", "Case"));
             Assert.Equal(new double[] { -50, 130, -40, 50, 0, 80 }, Extents(def.Output("c", "Domain Box")));
@@ -80,7 +73,7 @@ namespace Tests
         [Fact]
         public void DeconstructCaseGivesNameKindGeometryDomainFolderAndRegions()
         {
-            var dir = TempDir();
+            var dir = Host.TempDir();
             var def = Host.Solve(CaseDefinition(dir) + "c.Read Case = true\nd = Deconstruct Case\nd.Case <- c.Case");
             Assert.Equal("demo", def.Output("d", "Name"));
             Assert.Equal("OutdoorPlus", def.Output("d", "Type"));
@@ -93,7 +86,7 @@ namespace Tests
         [Fact]
         public void CheckGeometryPassesAnOpenBoxOnTheGroundAndFailsTheOthers()
         {
-            var dir = TempDir();
+            var dir = Host.TempDir();
             string Obj(string name, params (double x0, double y0, double z0, bool bottom)[] boxes)
             {
                 var lines = new List<string>();
@@ -127,7 +120,7 @@ namespace Tests
         [Fact]
         public void AdvancedTerrainMeshFollowsTheSlopeOverABase()
         {
-            var dir = TempDir();
+            var dir = Host.TempDir();
             File.WriteAllText(Path.Combine(dir, "slope.obj"), "v 0 0 0\nv 100 0 10\nv 100 100 10\nv 0 100 0\nf 1 2 3 4\n");
             var def = Host.Solve($"t = Advanced Terrain Mesh\nt.Geometry = obj {Path.Combine(dir, "slope.obj")}\nt.Base Height = 10");
 
@@ -142,7 +135,7 @@ namespace Tests
         [Fact]
         public void UnsetSidesAreNotPaddedAndTheDomainFrontFacesTheWind()
         {
-            var def = Host.Solve(CaseDefinition(TempDir(), domain: "box.Front Extension = 50").Replace("abl.Wind Direction = 1,0,0", "abl.Wind Direction = 0,1,0") + "c.Read Case = true");
+            var def = Host.Solve(CaseDefinition(Host.TempDir(), domain: "box.Front Extension = 50").Replace("abl.Wind Direction = 1,0,0", "abl.Wind Direction = 0,1,0") + "c.Read Case = true");
             var domain = (Box)def.Output("c", "Domain Box");
             Assert.Equal(new Vector3d(0, 1, 0), domain.Plane.XAxis);
             Assert.Equal(new double[] { -50, 10, -30, 0, 0, 20 }, Extents(domain));
@@ -158,7 +151,7 @@ namespace Tests
                 new Entry(address, new EntryKey("grassPatches"), "patch0", true),
                 new Entry(address, new EntryKey("grassPatches"), "patch1", true),
             });
-            var dir = TempDir();
+            var dir = Host.TempDir();
             var c = new OutdoorPlusCase("demo", dir, new double[] { 5, -1, -1, -1, -1, -1 }, new AirRegion(new Setting()),
                 new VegetationRegion(new Setting(), null, 1), new BuildingRegion("buildings", new Setting(), null), setting);
             c.WriteCase();
@@ -168,7 +161,7 @@ namespace Tests
         [Fact]
         public void UnsafeCaseNameOrDirectoryIsASecurityErrorAndNoCase()
         {
-            var dir = TempDir();
+            var dir = Host.TempDir();
             foreach (var (name, workDir) in new[] { ("../x", dir), ("demo", dir + "/../y") })
             {
                 var def = Host.Solve(CaseDefinition(workDir, name) + "c.Write = true");

@@ -1,3 +1,4 @@
+using System.IO;
 using Example;
 
 namespace Tests
@@ -12,5 +13,8 @@ namespace Tests
             def.Solve();
             return def;
         }
+
+        /// <summary>A new empty folder under the temp folder.</summary>
+        public static string TempDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
     }
 }

@@ -8,17 +8,10 @@ namespace Tests
 {
     public class InstallEnginesTests
     {
-        static string TempDir()
-        {
-            var d = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(d);
-            return d;
-        }
-
         [Fact]
         public void InstallRadianceUnpacksTheArchiveAndTheNextSolveCountsItInstalled()
         {
-            var dir = TempDir();
+            var dir = Host.TempDir();
             Directory.CreateDirectory(Path.Combine(dir, "pkg", "radiance", "bin"));
             File.WriteAllText(Path.Combine(dir, "pkg", "radiance", "bin", "rtrace"), "#!/bin/sh\n");
             ZipFile.CreateFromDirectory(Path.Combine(dir, "pkg"), Path.Combine(dir, "rad.zip"));
@@ -39,7 +32,7 @@ namespace Tests
         [Fact]
         public void InstallFluidX3DClonesTheSourceWithItsLicenceNote()
         {
-            var dir = TempDir();
+            var dir = Host.TempDir();
             var repo = Path.Combine(dir, "repo");
             Directory.CreateDirectory(Path.Combine(repo, "src"));
             File.WriteAllText(Path.Combine(repo, "src", "setup.cpp"), "int main() {}\n");
