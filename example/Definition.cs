@@ -38,26 +38,16 @@ namespace Example
             foreach (var file in Directory.GetFiles(dir, "*.gha").OrderBy(f => f))
             {
                 var asm = Assembly.LoadFrom(file);
-                foreach (var t in Types(asm).Where(t => !t.IsAbstract && typeof(GH_AssemblyPriority).IsAssignableFrom(t)))
+                foreach (var t in GH_ComponentServer.LoadableTypes(asm).Where(t => !t.IsAbstract && typeof(GH_AssemblyPriority).IsAssignableFrom(t)))
                     ((GH_AssemblyPriority)Activator.CreateInstance(t)).PriorityLoad();
                 Instances.ComponentServer.AddComponents(asm);
             }
         }
 
-        static IEnumerable<Type> Types(Assembly asm)
-        {
-            try { return asm.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
-        }
-
         public static GH_Component Create(string name)
         {
             LoadPlugins();
-            foreach (var t in Instances.ComponentServer.ComponentTypes)
-            {
-                var c = (GH_Component)Activator.CreateInstance(t);
-                if (c.Name == name || c.NickName == name) return c;
-            }
-            throw new ArgumentException($"No component named '{name}'");
+            return Instances.ComponentServer.EmitObject(name) as GH_Component ?? throw new ArgumentException($"No component named '{name}'");
         }
 
         public GH_Component Add(string id, string name)

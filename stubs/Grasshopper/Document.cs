@@ -210,7 +210,7 @@ namespace Grasshopper.Kernel
 
     public class GH_ComponentServer
     {
-        readonly Dictionary<Guid, Type> _components = new Dictionary<Guid, Type>();
+        readonly Dictionary<Guid, GH_Component> _components = new Dictionary<Guid, GH_Component>();
         public Dictionary<string, Bitmap> CategoryIcons { get; } = new Dictionary<string, Bitmap>();
         public Dictionary<string, string> CategoryShortNames { get; } = new Dictionary<string, string>();
         public Dictionary<string, char> CategorySymbols { get; } = new Dictionary<string, char>();
@@ -219,19 +219,26 @@ namespace Grasshopper.Kernel
         public void AddCategoryShortName(string category, string name) => CategoryShortNames[category] = name;
         public void AddCategorySymbolName(string category, char symbol) => CategorySymbols[category] = symbol;
         public bool AddProxy(object proxy) { Proxies.Add(proxy); return true; }
+        /// <summary>The types of an assembly that load.</summary>
+        public static IEnumerable<Type> LoadableTypes(System.Reflection.Assembly asm)
+        {
+            try { return asm.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
+        }
         /// <summary>Registers every concrete component type of an assembly.</summary>
         public void AddComponents(System.Reflection.Assembly asm)
         {
-            Type[] types;
-            try { types = asm.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-            foreach (var t in types)
+            foreach (var t in LoadableTypes(asm))
             {
                 if (t.IsAbstract || !typeof(GH_Component).IsAssignableFrom(t) || t.GetConstructor(Type.EmptyTypes) == null) continue;
-                try { var c = (GH_Component)Activator.CreateInstance(t); _components[c.ComponentGuid] = t; } catch { }
+                try { var c = (GH_Component)Activator.CreateInstance(t); _components[c.ComponentGuid] = c; } catch { }
             }
         }
-        public IEnumerable<Type> ComponentTypes => _components.Values;
-        public IGH_DocumentObject EmitObject(Guid id) => _components.TryGetValue(id, out var t) ? (IGH_DocumentObject)Activator.CreateInstance(t) : null;
+        /// <summary>A new instance of the registered component with this Name or NickName, or null.</summary>
+        public IGH_DocumentObject EmitObject(string name)
+        {
+            var registered = _components.Values.FirstOrDefault(c => c.Name == name || c.NickName == name);
+            return registered == null ? null : (IGH_DocumentObject)Activator.CreateInstance(registered.GetType());
+        }
     }
 }
 
