@@ -64,7 +64,8 @@ namespace GUI
         /// <summary>Each option's name and whether it is chosen.</summary>
         public Dictionary<string, bool> Options { get; }
 
-        public string Selected => Options.FirstOrDefault(o => o.Value).Key;
+        /// <summary>The chosen options, in the dropdown's order.</summary>
+        IEnumerable<string> Chosen => Options.Where(o => o.Value).Select(o => o.Key);
 
         public string DisplayLabel(string option) => _display?.Invoke(option) ?? option;
 
@@ -83,7 +84,7 @@ namespace GUI
         }
 
         /// <summary>The chosen options, kept with the document.</summary>
-        public override string SaveData() => string.Join("\n", Options.Where(o => o.Value).Select(o => o.Key));
+        public override string SaveData() => string.Join("\n", Chosen);
 
         public override void LoadData(string data)
         {
@@ -94,7 +95,7 @@ namespace GUI
 
         protected override void CollectPersistentData()
         {
-            var ticked = Options.Where(o => o.Value).Select(o => o.Key).ToList();
+            var ticked = Chosen.ToList();
             if (!MultiSelect) base.CollectPersistentData();
             // An item input takes the ticked options as one item, so its owner solves once.
             else if (Access == GH_ParamAccess.item) { if (ticked.Count > 0) m_data.Append(new GH_String(string.Join(", ", ticked))); }
