@@ -21,10 +21,12 @@ namespace GUI
 
         /// <summary>
         /// Ticks or unticks the toggle, as a click on it does: outside a solution (a scheduled
-        /// callback) the owner solves again with it; within one it takes effect at the next.
+        /// callback) the owner solves again with it; within one it takes effect at the next. A toggle
+        /// that already holds the value is left as it is.
         /// </summary>
         public void SetToggle(bool value)
         {
+            if (Value == value) return;
             SetPersistentData(value);
             if (Owner is GH_DocumentObject owner && owner.OnPingDocument()?.SolutionState != GH_SolutionState.Solving) owner.ExpireSolution(false);
         }

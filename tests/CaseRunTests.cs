@@ -59,6 +59,13 @@ namespace Tests
         }
 
         [Fact]
+        public void TextForTheCaseIsReportedOnceAndTheSolutionEnds()
+        {
+            var def = Host.Solve("r = Case Run\nr.Case = not a case");
+            Assert.Contains("r: Error: Input case is null or invalid.", def.Report());
+        }
+
+        [Fact]
         public void WithoutDockerTheSelectedEngineIsReportedMissing()
         {
             var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());

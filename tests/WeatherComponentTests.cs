@@ -64,7 +64,7 @@ namespace Tests
                 Assert.Equal(3, Rows("0/air/wambient").Length);
                 var w = (Weather)def.Output("w", "Weather");
                 double el = w.SolarElevation[start] * Math.PI / 180, az = w.SolarAzi[start] * Math.PI / 180;
-                Assert.Equal(FormattableString.Invariant($"(0 ({Math.Cos(el) * Math.Cos(az)} {Math.Cos(el) * Math.Sin(az)} {Math.Sin(el)}))"), Rows("constant/sunPosVector")[0]);
+                Assert.Equal(FormattableString.Invariant($"(0 ({Math.Cos(el) * Math.Sin(az)} {Math.Cos(el) * Math.Cos(az)} {Math.Sin(el)}))"), Rows("constant/sunPosVector")[0]);
             }
             finally { Thread.CurrentThread.CurrentCulture = culture; }
         }

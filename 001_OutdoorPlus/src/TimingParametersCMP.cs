@@ -113,13 +113,13 @@ namespace OutdoorPlus
                     wet.Add($"{Convert.ToString(weather.AbsoluteHumidity[i + startDay * 24 + startTime], CultureInfo.InvariantCulture)}");
                     diret.Add($"{Convert.ToString(weather.DirectNormalRadiation[i + startDay * 24 + startTime], CultureInfo.InvariantCulture)}");
                     diffuset.Add($"{Convert.ToString(weather.DiffuseHorizontalRadiation[i + startDay * 24 + startTime], CultureInfo.InvariantCulture)}");
-                    // Elevation and azimuth are converted from degrees to radians. The unit vector
-                    // then has x = cos(el)cos(az), y = cos(el)sin(az) and z = sin(el); at 90°
-                    // elevation it is (0 0 1).
+                    // Elevation and azimuth (clockwise from north) are converted from degrees to
+                    // radians. The unit vector, +X east and +Y north, then has x = cos(el)sin(az),
+                    // y = cos(el)cos(az) and z = sin(el); at 90° elevation it is (0 0 1).
                     var sunElevation = Math.PI * weather.SolarElevation[i + startDay * 24 + startTime] / 180;
                     var sunAzmuth = Math.PI * weather.SolarAzi[i + startDay * 24 + startTime] / 180;
-                    var ex = Math.Cos(sunElevation) * Math.Cos(sunAzmuth);
-                    var ey = Math.Cos(sunElevation) * Math.Sin(sunAzmuth);
+                    var ex = Math.Cos(sunElevation) * Math.Sin(sunAzmuth);
+                    var ey = Math.Cos(sunElevation) * Math.Cos(sunAzmuth);
                     var ez = Math.Sin(sunElevation);
                     sunVecT.Add(FormattableString.Invariant($"({ex} {ey} {ez})"));
                 }
