@@ -56,6 +56,31 @@ namespace Tests
             Assert.Equal(string.Join("\n", cmds) + "\n", File.ReadAllText(wsl.WriteScript(ctx, cmds, "Meshing.bat")));
         }
 
+        /// <summary>The engines with wsl.exe and cmd.exe replaced by this machine's bash: WSL's script runs as it would there; blueCFD's batch is only written.</summary>
+        class LocalWsl : WslEngine
+        {
+            public override ProcessStartInfo StartInfo(EngineRunContext context, string scriptPath) => new ProcessStartInfo("bash", scriptPath);
+        }
+
+        class LocalBlueCfd : BlueCfdEngine
+        {
+            public override ProcessStartInfo StartInfo(EngineRunContext context, string scriptPath) => new ProcessStartInfo("bash", "-c true");
+        }
+
+        [Fact]
+        public void InteractiveBlueCfdAndWslRunsReturnTheOutputTheirScriptsKeepInTheirLog()
+        {
+            var ctx = new EngineRunContext(TempCase(), OpenFoamInstallProfile.Umf);
+            Assert.Equal("meshed\nwarned\nbash closed with exit code 0.",
+                new LocalWsl().RunInteractive(ctx, new List<string> { "echo meshed", "echo warned >&2" }, "Meshing.bat"));
+            Assert.Equal("meshed\nwarned\n", File.ReadAllText(Path.Combine(ctx.CaseDir, "Meshing.log")));
+
+            // The batch file runs itself again with its output through blueCFD's tee into the log beside it.
+            new LocalBlueCfd().RunInteractive(ctx, new List<string> { "blockMesh" }, "Running.bat");
+            var first = File.ReadLines(Path.Combine(ctx.CaseDir, "Running.bat")).First();
+            Assert.Contains("\"%~f0\" logged 2>&1 | \"" + BlueCfdConfig.CoreDir + "\\msys64\\usr\\bin\\tee.exe\" \"%~dpn0.log\"", first);
+        }
+
         [Fact]
         public void DockerRunsTheScriptInTheCaseFolderAndReturnsItsOutput()
         {

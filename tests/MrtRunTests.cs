@@ -115,6 +115,21 @@ m.EPW = {epw}
         }
 
         [Fact]
+        public void EnergyPlusSurfacesSwitchedOffGiveTheMrtOfARunWithoutThem()
+        {
+            var (_, _, text) = Scene("c = MRT Settings\nc.EnergyPlus Surfaces = true\nm.Settings <- c.Settings\nm.Run = true\n");
+            Example.Definition def = null;
+            WithStandIns(() =>
+            {
+                def = Host.Solve(text);
+                def.Load("c.EnergyPlus Surfaces = false\nm.Run = true");
+                def.Solve();
+            });
+            var fresh = Host.Solve(Scene().Text + "m.Run = true\n");
+            Assert.Equal(Probes(fresh)[1].Mrt, Probes(def)[1].Mrt);
+        }
+
+        [Fact]
         public void RunWithoutAnExistingEpwIsAnError()
         {
             var (dir, _, text) = Scene("m.Run = true\n");

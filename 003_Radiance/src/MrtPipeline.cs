@@ -49,6 +49,8 @@ namespace Radiance
 
             foreach (var surf in surfaces)
             {
+                // Simulated surface temperatures come only from this run's EnergyPlus model.
+                foreach (var poly in surf.Polys) poly.SimulatedTemperature = null;
                 allPolys.AddRange(surf.Polys);
                 if (surf.OcclusionMesh != null)
                     allOcclusion.Append(surf.OcclusionMesh);

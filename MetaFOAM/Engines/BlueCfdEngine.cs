@@ -24,6 +24,9 @@ namespace MetaFOAM
             yield return "(echo @pause^>nul)> read.bat";
         }
 
+        /// <summary>The batch file runs again through blueCFD-Core's MSYS2 tee, which keeps its output in a log beside it.</summary>
+        internal override string LogLine => $"@if not \"%~1\"==\"logged\" cmd /c \"\"%~f0\" logged 2>&1 | \"{BlueCfdConfig.CoreDir}\\msys64\\usr\\bin\\tee.exe\" \"%~dpn0.log\"\" & exit /b";
+
         /// <summary>Writes the commands as a batch file in the case folder and returns its path.</summary>
         public override string WriteScript(EngineRunContext context, List<string> commands, string fileName)
             => EngineProcess.WriteScript(context.CaseDir, fileName ?? "Headless.bat", commands, "\r\n");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 namespace MetaFOAM
 {
@@ -58,14 +59,15 @@ namespace MetaFOAM
         }
 
         /// <summary>
-        /// On Windows the script runs in a console window of its own. Elsewhere the host has no
-        /// console to open, so it runs as a headless run without a timeout and its output is returned.
+        /// On Windows the script runs in a console window of its own and the output it kept in its
+        /// log is returned. Elsewhere the host has no console to open, so it runs as a headless run
+        /// without a timeout and its output is returned.
         /// </summary>
         public string RunInteractive(EngineRunContext context, List<string> commands, string fileName)
         {
-            var script = WriteScript(context, commands, fileName);
+            var script = WriteScript(context, OperatingSystem.IsWindows() ? commands.Prepend(EngineProcess.BashLogLine).ToList() : commands, fileName);
             return OperatingSystem.IsWindows()
-                ? EngineProcess.Show(StartInfo(context, script, true))
+                ? EngineProcess.Show(StartInfo(context, script, true), script)
                 : EngineProcess.Capture(StartInfo(context, script, false), TimeSpan.Zero, out _);
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 
@@ -41,8 +42,15 @@ namespace MetaFOAM
         public string RunHeadless(EngineRunContext context, List<string> commands, int timeoutMin, string fileName = null)
             => EngineProcess.Capture(StartInfo(context, WriteScript(context, commands, fileName)), TimeSpan.FromMinutes(timeoutMin), out _);
 
+        /// <summary>The first line of a script run in a window: it keeps the script's output in a log beside it.</summary>
+        internal abstract string LogLine { get; }
+
+        /// <summary>Runs the script in a console window and returns the output it kept in its log.</summary>
         public string RunInteractive(EngineRunContext context, List<string> commands, string fileName)
-            => EngineProcess.Show(StartInfo(context, WriteScript(context, commands, fileName)));
+        {
+            var script = WriteScript(context, commands.Prepend(LogLine).ToList(), fileName);
+            return EngineProcess.Show(StartInfo(context, script), script);
+        }
 
         public bool IsAvailable(ref string reason)
         {
@@ -158,14 +166,25 @@ namespace MetaFOAM
             lock (output) return output.ToString();
         }
 
-        /// <summary>Runs the process in a console window of its own and waits for it to close.</summary>
-        internal static string Show(ProcessStartInfo psi)
+        /// <summary>
+        /// The first line of a bash script run in a window: the script runs again with its output
+        /// also kept in a log beside it (Meshing.sh keeps Meshing.log).
+        /// </summary>
+        internal const string BashLogLine = "[ \"$1\" = logged ] || { bash \"$0\" logged 2>&1 | tee \"${0%.*}.log\"; exit \"${PIPESTATUS[0]}\"; }";
+
+        /// <summary>
+        /// Runs the script in a console window of its own, waits for it to close and returns the
+        /// output the script kept in its log.
+        /// </summary>
+        internal static string Show(ProcessStartInfo psi, string scriptPath)
         {
+            var log = Path.ChangeExtension(scriptPath, ".log");
+            File.Delete(log);
             psi.UseShellExecute = false;
             psi.CreateNoWindow = false;
             using var process = Process.Start(psi);
             process.WaitForExit();
-            return $"{Path.GetFileName(psi.FileName)} closed with exit code {process.ExitCode}.";
+            return (File.Exists(log) ? File.ReadAllText(log) : "") + $"{Path.GetFileName(psi.FileName)} closed with exit code {process.ExitCode}.";
         }
     }
 }

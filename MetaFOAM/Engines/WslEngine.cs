@@ -37,6 +37,8 @@ namespace MetaFOAM
             yield return $"cd {Quote(ToWslPath(context.CaseDir))}";
         }
 
+        internal override string LogLine => EngineProcess.BashLogLine;
+
         /// <summary>Writes the commands as a bash script (whatever its name) in the case folder.</summary>
         public override string WriteScript(EngineRunContext context, List<string> commands, string fileName)
             => EngineProcess.WriteScript(context.CaseDir, fileName ?? "Headless.sh", commands, "\n");
