@@ -84,7 +84,7 @@ namespace MetaFOAM
     /// memory until <see cref="WriteCase"/> writes them under CaseDir (the working directory joined
     /// with the case name).
     /// </summary>
-    public abstract class OutdoorPlusCaseCore : Case
+    public abstract partial class OutdoorPlusCaseCore : Case
     {
         /// <summary>Box Domain's default cell size, for a list that leaves it unset.</summary>
         const double DefaultCellSize = 20;
@@ -167,22 +167,16 @@ namespace MetaFOAM
 
         /// <summary>
         /// Every file of the case: the regions' surfaces, then the dictionaries, each gathering in
-        /// order the case's defaults (a serial decomposeParDict, regionProperties), the regions'
-        /// settings, the user's setting, the refinement box of each snappyHexMeshDict and the
-        /// domain's blockMeshDict; a later entry wins on the same key.
+        /// order the case's base (<see cref="BaseCase"/>: a serial decomposeParDict, regionProperties,
+        /// the dictionaries the meshing reads and the regions' whole fields), the regions' settings,
+        /// the user's setting, the refinement box of each snappyHexMeshDict and the domain's
+        /// blockMeshDict; a later entry wins on the same key.
         /// </summary>
         IEnumerable<FileContainer> FileContainers
         {
             get
             {
-                var decompose = new Address(TopFolder.system, "decomposeParDict");
-                var entries = new Setting(new List<Entry>
-                {
-                    new Entry(decompose, new EntryKey("numberOfSubdomains"), "1"),
-                    new Entry(decompose, new EntryKey("method"), "scotch"),
-                    new Entry(new Address(TopFolder.constant, "regionProperties"), new EntryKey("regions"), "(" + string.Join(" ",
-                        Regions.GroupBy(r => r.RegionType).Select(g => $"{g.Key} ({string.Join(" ", g.Select(r => r.Name))})")) + ")"),
-                });
+                var entries = BaseCase();
                 foreach (var r in Regions) entries.AddSetting(r.Setting);
                 entries.AddSetting(_setting);
 

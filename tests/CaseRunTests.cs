@@ -38,6 +38,20 @@ namespace Tests
         }
 
         [Fact]
+        public void PrepareRunsEveryStepOnTheWrittenBaseCaseAndGivesTheVegetationCellsTheirLad()
+        {
+            var (def, caseDir) = Run("v.Leaf Area Density = 9\nr.Prepare = true");
+            var write = (string)def.Output("c", "Logs");
+            Assert.DoesNotContain("LAD not found", write);
+            Assert.DoesNotContain("Backup skipped", write);
+            Assert.DoesNotContain("FATAL", File.ReadAllText(Path.Combine(caseDir, "prepareLog.txt")));
+            var lad = File.ReadLines(Path.Combine(caseDir, "0", "air", "LAD")).SkipWhile(l => l != "(").Skip(1).TakeWhile(l => l != ")").ToList();
+            // The two cells of the stand-in's mesh that the vegetation box cuts.
+            Assert.Equal(2, lad.Count(v => v == "9"));
+            Assert.All(lad.Where(v => v != "9"), v => Assert.Equal("0", v));
+        }
+
+        [Fact]
         public void RunRunsTheSimulationScript()
         {
             var (def, caseDir) = Run("r.Run = true");
