@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -20,9 +21,7 @@ namespace MetaFOAM
 
             // A point in the air, near the domain's upper upwind corner, and one inside the vegetation.
             var inAir = Vector(Domain.Plane.PointAt(Domain.X.Min + 0.01 * Domain.X.Length, Domain.Y.Min + 0.01 * Domain.Y.Length, Domain.Z.Max - 0.01 * Domain.Z.Length));
-            var veg = VegetationRegion.Mesh?.Vertices.ToList();
-            var inVegetation = veg == null || veg.Count == 0 ? inAir
-                : Util.FormatVector(Enumerable.Range(0, 3).Select(a => (veg.Min(v => v[a]) + veg.Max(v => v[a])) / 2).ToArray());
+            var inVegetation = PointInside(VegetationRegion.Mesh) is Vec3 p ? Vector(p) : inAir;
             var surfaces = Regions.Where(r => r.SurfaceMesh != null).Select(r => r.Name).ToList();
             string lad = Util.Format(VegetationRegion.LAD);
 
@@ -145,6 +144,29 @@ namespace MetaFOAM
                 Add(TopFolder.zero, T, "Ts", Field("[0 0 0 1 0 0 0]", "uniform 293.15", new[] { "front", "back", "sides", T + "_to_air", "bottom" }
                     .Select(p => (p, p == "bottom" ? "type fixedValue; value uniform 293.15;" : "type zeroGradient;"))));
             return new Setting(e);
+        }
+
+        /// <summary>
+        /// A point inside a closed surface whose normals face out: halfway from the centre of its first
+        /// triangle, against the normal, to the nearest triangle that way; null when there is none.
+        /// </summary>
+        static Vec3? PointInside(STLMesh mesh)
+        {
+            if (mesh == null || mesh.Faces.Count == 0) return null;
+            Vec3 P(int i) => new Vec3(mesh.Vertices[i][0], mesh.Vertices[i][1], mesh.Vertices[i][2]);
+            var f = mesh.Faces[0];
+            var origin = (P(f[0]) + P(f[1]) + P(f[2])) / 3;
+            var dir = Vec3.Cross(P(f[2]) - P(f[0]), P(f[1]) - P(f[0])).Normalized();
+            double nearest = double.MaxValue;
+            foreach (var t in mesh.Faces.Skip(1))
+            {
+                Vec3 a = P(t[0]), e1 = P(t[1]) - a, e2 = P(t[2]) - a, h = Vec3.Cross(dir, e2), s = origin - a, q = Vec3.Cross(s, e1);
+                double det = Vec3.Dot(e1, h);
+                if (Math.Abs(det) < 1e-12) continue;
+                double u = Vec3.Dot(s, h) / det, v = Vec3.Dot(dir, q) / det, d = Vec3.Dot(e2, q) / det;
+                if (u >= 0 && v >= 0 && u + v <= 1 && d > 1e-9) nearest = Math.Min(nearest, d);
+            }
+            return nearest < double.MaxValue ? origin + dir * (nearest / 2) : null;
         }
     }
 }
