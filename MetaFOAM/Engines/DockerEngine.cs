@@ -65,10 +65,10 @@ namespace MetaFOAM
         /// </summary>
         public string RunInteractive(EngineRunContext context, List<string> commands, string fileName)
         {
-            var script = WriteScript(context, OperatingSystem.IsWindows() ? commands.Prepend(EngineProcess.BashLogLine).ToList() : commands, fileName);
-            return OperatingSystem.IsWindows()
-                ? EngineProcess.Show(StartInfo(context, script, true), script)
-                : EngineProcess.Capture(StartInfo(context, script, false), TimeSpan.Zero, out _);
+            if (!OperatingSystem.IsWindows())
+                return EngineProcess.Capture(StartInfo(context, WriteScript(context, commands, fileName), false), TimeSpan.Zero, out _);
+            var script = WriteScript(context, commands.Prepend(EngineProcess.BashLogLine).ToList(), fileName);
+            return EngineProcess.Show(StartInfo(context, script, true), script);
         }
 
         public bool IsAvailable(ref string reason)
