@@ -150,7 +150,7 @@ namespace MetaFOAM
         /// <summary>Adds the other setting's entries after these; where keys repeat, the later entry wins.</summary>
         public void AddSetting(Setting setting) => _entries.AddRange(setting.Entries);
 
-        internal Setting Copy() => new Setting(_entries.Select(e => e.Copy()).ToList());
+        public Setting Copy() => new Setting(_entries.Select(e => e.Copy()).ToList());
 
         /// <summary>One container per file address, in first-seen order, each gathering its entries.</summary>
         internal IEnumerable<FileContainer> ToFileContainers() =>

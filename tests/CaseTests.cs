@@ -127,7 +127,9 @@ namespace Tests
             var mesh = (Mesh)def.Output("t", "Terrain Mesh");
             var top = mesh.Vertices.Select(v => (Point3d)v).Where(p => p.Z > -5 && p.X > 0.01 && p.X < 99.99 && p.Y > 0.01 && p.Y < 99.99).ToList();
             Assert.NotEmpty(top);
-            Assert.All(top, p => Assert.Equal(p.X / 10, p.Z, 3));
+            Assert.All(top, p => Assert.Equal(p.X / 10, p.Z, 0.0005));
+            // The inner region (25 to 75) is sampled every 10 (the inner grid spacing), the rest every 25 at most.
+            Assert.Equal(new[] { 35.0, 45, 55, 65 }, top.Where(p => p.X > 25.5 && p.X < 74.5 && p.Y > 25.5 && p.Y < 74.5).Select(p => Math.Round(p.X, 3)).Distinct().OrderBy(x => x));
             Assert.Equal(-10, mesh.Vertices.Min(v => v.Z), 3);
             Assert.EndsWith($"{mesh.Vertices.Count}v, {mesh.Faces.Count}f", def.Components["t"].Message);
         }

@@ -49,6 +49,15 @@ namespace Tests
         }
 
         [Fact]
+        public void PetWhoseBodyBalanceDoesNotConvergeReportsSolverFailed()
+        {
+            var def = Host.Solve("c = CalcPET\nc.Ht = 0");
+            Assert.Equal(double.NaN, (double)def.Output("c", "PET"));
+            Assert.Equal("Solver Failed", def.Output("c", "Thermal Stress"));
+            Assert.DoesNotContain(def.Report(), l => l.Contains("Error"));
+        }
+
+        [Fact]
         public void ThermalComfortKeepsItsMetricThroughWriteAndRead()
         {
             var def = Host.Solve("p = Thermal Comfort\np.Metric = PET");

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Example;
 using GH_IO.Serialization;
@@ -22,13 +23,17 @@ namespace Tests
         [Fact]
         public void AblConditionWritesTheInflowIntoUEpsilonAndK()
         {
-            var def = Host.Solve("abl = ABL Condition\nabl.Wind Speed = 3\nabl.Wind Direction = 1,0,0\nds = Deconstruct Setting\nds.Setting <- abl.ABL Settings");
+            var def = Host.Solve("abl = ABL Condition\nabl.Wind Speed = 3\nabl.Wind Direction = 1,0,0\nabl.z0 = 0.5\nds = Deconstruct Setting\nds.Setting <- abl.ABL Settings");
             var entries = def.Outputs("ds", "Entries").Cast<Entry>().ToList();
             Assert.Equal(14, entries.Count);
             Assert.All(entries, e => Assert.StartsWith("0/air/", e.Address.ToString()));
             var s = Setting(def, "abl", "ABL Settings");
             Assert.Equal("uniform (3 0 0)", Value(s, "0/air/U", "internalField"));
-            foreach (var file in new[] { "0/air/U", "0/air/epsilon", "0/air/k" }) Assert.Equal("3", Value(s, file, "boundaryField.front.Uref"));
+            foreach (var file in new[] { "0/air/U", "0/air/epsilon", "0/air/k" })
+            {
+                Assert.Equal("3", Value(s, file, "boundaryField.front.Uref"));
+                Assert.Equal("uniform 0.5", Value(s, file, "boundaryField.front.z0"));
+            }
         }
 
         [Fact]
@@ -78,7 +83,7 @@ namespace Tests
         {
             var def = Host.Solve("m1 = Building Material\nm2 = Building Material\nm2.Material = HamstadPlaster\nbm = Building Mesh Settings\n"
                 + "b = Building Region\nb.Building Mesh = box 0,0,0 10,10,20\nb.Outer Material <- m1.Material Settings\nb.Inner Material <- m2.Material Settings\n"
-                + "b.Mesh Settings <- bm.Building Mesh Settings");
+                + "b.Mesh Settings <- bm.Building Mesh Settings\nb1 = Building Region\nb1.Building Mesh = box 0,0,0 1,1,1\nb1.Outer Material <- m1.Material Settings\nb1.Inner Material <- m1.Material Settings");
             var region = Assert.IsType<BuildingRegion>(def.Output("b", "Building Region"));
             Assert.Equal("buildings", region.Name);
             Assert.Equal(12, region.Mesh.Faces.Count);
@@ -87,6 +92,10 @@ namespace Tests
             Assert.Contains("system/buildings/extrudeMeshDict_buildings_layer2", files);
             var materials = region.FileContainers.Single(f => f.Address.ToString() == "constant/buildings/transportProperties");
             Assert.Equal(new[] { "buildings_layer1", "buildings_layer2" }, materials.GetKeys().Zip(materials.GetValues(), (k, v) => (k, v)).Where(p => p.k.EndsWith(".name")).Select(p => p.v));
+            // One material on both layers is tagged once for each, and the material's own setting keeps its name.
+            var shared = Assert.IsType<BuildingRegion>(def.Output("b1", "Building Region")).FileContainers.Single(f => f.Address.ToString() == "constant/buildings/transportProperties");
+            Assert.Equal(new[] { "buildings_layer1", "buildings_layer2" }, shared.GetKeys().Zip(shared.GetValues(), (k, v) => (k, v)).Where(p => p.k.EndsWith(".name")).Select(p => p.v));
+            Assert.Equal("buildings", ((Foamonary)Setting(def, "m1", "Material Settings").Entries.First().Value).GetValue("name"));
             Assert.Equal("(\n    (0   295.15)\n)\n", region.FileContainers.Single(f => f.Address.ToString() == "0/buildings/T_room.dat").GetRawContent().Replace("\r", ""));
         }
 
@@ -165,11 +174,16 @@ namespace Tests
         }
 
         [Fact]
-        public void GrassNamesOnePatchACurve()
+        public void GrassNamesOnePatchACurveAndWritesDecimalPoints()
         {
-            var def = Host.Solve("g = Grass\ng.Boundary = line 0,0,0 10,0,0 ; line 0,10,0 10,10,0\nds = Deconstruct Setting\nds.Setting <- g.Grass Settings\nde = Deconstruct Entry\nde.Entry <- ds.Entries");
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");  // a decimal comma
+            Definition def;
+            try { def = Host.Solve("g = Grass\ng.Boundary = line 0,0,0 10,0,0 ; line 0,10,0 10,10,0\nds = Deconstruct Setting\nds.Setting <- g.Grass Settings\nde = Deconstruct Entry\nde.Entry <- ds.Entries"); }
+            finally { CultureInfo.CurrentCulture = culture; }
             Assert.Equal("constant/air/grassProperties", def.Output("de", "Address"));
             Assert.StartsWith("grassPatches (grass_patch0 grass_patch1);", (string)def.Output("de", "Content"));
+            Assert.Equal("0.2", ((Foamonary)Setting(def, "g", "Grass Settings").Entries.Single().Value).GetValue("Cd"));
         }
 
         [Fact]

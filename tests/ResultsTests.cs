@@ -50,16 +50,20 @@ namespace Tests
         [Fact]
         public void ParseCaseLogsGivesTheFatalErrorAndTheFailedCheckMeshAndAcleanFolderNone()
         {
-            var (_, cases) = Cases();
+            var (dir, cases) = Cases();
+            // A checkMesh log with a step number, in a subfolder, is checked like the others.
+            Directory.CreateDirectory(Path.Combine(dir, "demo", "logs"));
+            File.WriteAllText(Path.Combine(dir, "demo", "logs", "19_checkMesh_buildings.txt"), "Checking geometry...\n");
             var def = Host.Solve(cases + "p = Parse Case Logs\np.Case <- c.Case\np.Run = true\npk = Parse Case Logs\npk.Case <- k.Case\npk.Run = true");
 
             Assert.Equal(new object[] { "[snappyHexMesh air] FATAL ERROR: cannot find file \"/case/system/snappyHexMeshDict\"",
-                "[checkMesh_air] MESH FAILED: checkMesh did not report 'Mesh OK'" }, def.Outputs("p", "Errors"));
+                "[checkMesh_air] MESH FAILED: checkMesh did not report 'Mesh OK'",
+                "[checkMesh buildings] MESH FAILED: checkMesh did not report 'Mesh OK'" }, def.Outputs("p", "Errors"));
             var summary = (string)def.Output("p", "Log Summary");
             Assert.Contains("[ERROR] 03_snappyHexMesh_air.txt: 1 error(s) found", summary);
             Assert.Contains("[ERROR] checkMesh_air.txt: 1 error(s) found", summary);
             Assert.Contains("[OK] prepareLog.txt", summary);
-            Assert.Equal("❌ 2 Errors", def.Components["p"].Message);
+            Assert.Equal("❌ 3 Errors", def.Components["p"].Message);
             Assert.Empty(def.Outputs("pk", "Errors"));
             Assert.Contains("[OK] checkMesh_air.txt", (string)def.Output("pk", "Log Summary"));
             Assert.Equal("✅ Logs OK", def.Components["pk"].Message);
@@ -97,12 +101,15 @@ namespace Tests
         public void ReadCellsGivesEachCellsFacesAndTheZones()
         {
             var (_, cases) = Cases();
-            var def = Host.Solve(cases + "r = Read Cells\nr.Case <- c.Case\nr.Region = air");
+            var def = Host.Solve(cases + "r = Read Cells\nr.Case <- c.Case\nr.Region = air\nro = Read Cells\nro.Case <- c.Case\nro.Region = air\nro.Chunk Offset = 4");
 
             var cells = def.Components["r"].Params.Output[0].VolatileData;
             Assert.Equal(new[] { 0, 2, 4, 7, 10, 13 }, cells.get_Branch(new Grasshopper.Kernel.Data.GH_Path(0)).Cast<Grasshopper.Kernel.Types.GH_Integer>().Select(g => g.Value));
             Assert.Equal(new[] { 3, 6, 9, 12, 15, 1 }, cells.get_Branch(new Grasshopper.Kernel.Data.GH_Path(2)).Cast<Grasshopper.Kernel.Types.GH_Integer>().Select(g => g.Value));
             Assert.Equal(3, cells.PathCount);
+            // Read from face 4 on, a cell's faces keep their own numbers.
+            var offsetCells = def.Components["ro"].Params.Output[0].VolatileData;
+            Assert.Equal(new[] { 4, 7, 10, 13 }, offsetCells.get_Branch(new Grasshopper.Kernel.Data.GH_Path(0)).Cast<Grasshopper.Kernel.Types.GH_Integer>().Select(g => g.Value));
             Assert.Equal(new object[] { "trees", "hedge" }, def.Outputs("r", "Cell Zone Names"));
             Assert.Equal(new object[] { 0, 1, 2 }, def.Outputs("r", "Cell Zone Indices"));
         }

@@ -87,6 +87,31 @@ namespace Tests
         }
 
         [Fact]
+        public void ABranchOrRepositoryWithoutTemplatesOrAFailedFetchIsAskedOnceAndSubPathsKeepToTheirFolders()
+        {
+            var branch = ((OutdoorPlus.CMP.Meta.SelectTemplateCMP)Example.Definition.Create("Select Template")).TemplateRepoBranchLabel.Substring("Branch: ".Length);
+            api.Answers["/commits/" + branch] = "{\"sha\":\"c1\"}";
+            api.Answers["/acme/tpl/commits/"] = "{\"sha\":\"c2\"}";
+            foreach (var sha in new[] { "c1", "c2" }) api.Answers["/git/trees/" + sha] = "{\"tree\":[{\"path\":\"README.md\",\"type\":\"blob\"}]}";
+            var external = Path.Combine(home, "OutdoorPlus", "Templates", "External", "acme", "tpl", "main");
+            foreach (var f in new[] { "Outdoor/a.gh", "Indoor/b.gh" })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(external, f)));
+                File.WriteAllText(Path.Combine(external, f), "");
+            }
+            SynchronizationContext.SetSynchronizationContext(null);
+            var def = new Example.Definition();
+            def.Load("t = Select Template\nt.Additional Folders = https://github.com/acme/tpl/tree/main/Outdoor ; https://github.com/acme/tpl/tree/main/CFD ; https://github.com/acme/none");
+            def.Document.SolveUntilIdle(Grasshopper.Kernel.GH_Document.BusyThreads(), 20000);
+
+            Assert.Equal(new object[] { Path.Combine(external, "Outdoor", "a.gh") }, Paths(def));
+            Assert.Equal(1, api.Asked.Count(p => p.Contains("/git/trees/c1")));
+            // The CFD folder is fetched although the repository's folder holds Outdoor's files.
+            Assert.Equal(1, api.Asked.Count(p => p.Contains("/git/trees/c2")));
+            Assert.Contains(def.Report(), l => l.StartsWith("t: Error: Failed to fetch external templates from https://github.com/acme/none"));
+        }
+
+        [Fact]
         public void MenuListsTheTemplatesAndPickingADownloadedOneOpensAndMergesIt()
         {
             Directory.CreateDirectory(RepoDir);
@@ -173,6 +198,8 @@ namespace Tests
         {
             readonly HttpListener listener = new HttpListener();
             public ConcurrentDictionary<string, string> Answers { get; } = new ConcurrentDictionary<string, string>();
+            /// <summary>The paths asked for, in order.</summary>
+            public ConcurrentQueue<string> Asked { get; } = new ConcurrentQueue<string>();
             public string Url { get; }
 
             public StandIn()
@@ -193,6 +220,7 @@ namespace Tests
                 {
                     HttpListenerContext ctx;
                     try { ctx = await listener.GetContextAsync(); } catch { return; }
+                    Asked.Enqueue(ctx.Request.Url.AbsolutePath);
                     var key = Answers.Keys.FirstOrDefault(k => ctx.Request.Url.AbsolutePath.Contains(k));
                     var body = Encoding.UTF8.GetBytes(key == null ? "{\"message\":\"Not Found\"}" : Answers[key]);
                     ctx.Response.StatusCode = key == null ? 404 : 200;

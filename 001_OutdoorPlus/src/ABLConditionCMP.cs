@@ -74,7 +74,7 @@ namespace OutdoorPlus
             // 0)" under any regional setting.
             string flowDir = string.Format(CultureInfo.InvariantCulture, "({0} {1} {2})", dir.X, dir.Y, dir.Z);
 
-            // The front patch gets identical Uref, Zref, flowDir and zGround entries for U,
+            // The front patch gets identical Uref, Zref, flowDir and z0 entries for U,
             // epsilon and k. The back patch gets only a uniform U value that equals the internal
             // field.
             Setting setting = new Setting(new List<Entry>
@@ -101,7 +101,7 @@ namespace OutdoorPlus
                     false),
                 new Entry(
                     new Address(TopFolder.zero, "air", "U"),
-                    new EntryKey("boundaryField", "front", "zGround"),
+                    new EntryKey("boundaryField", "front", "z0"),
                     new Value("uniform", roughness),
                     false),
                 new Entry(
@@ -126,7 +126,7 @@ namespace OutdoorPlus
                     false),
                 new Entry(
                     new Address(TopFolder.zero, "air", "epsilon"),
-                    new EntryKey("boundaryField", "front", "zGround"),
+                    new EntryKey("boundaryField", "front", "z0"),
                     new Value("uniform", roughness),
                     false),
                 new Entry(
@@ -146,7 +146,7 @@ namespace OutdoorPlus
                     false),
                 new Entry(
                     new Address(TopFolder.zero, "air", "k"),
-                    new EntryKey("boundaryField", "front", "zGround"),
+                    new EntryKey("boundaryField", "front", "z0"),
                     new Value("uniform", roughness),
                     false)
             });

@@ -86,9 +86,11 @@ namespace OutdoorPlus
             Setting setting = new Setting();
             // Each material must contain at least one entry whose value is a Foamonary. First()
             // throws on an empty Setting, and a non-Foamonary value leaves the cast null.
+            // The name is added to copies, so the caller's settings stay as they are, and one
+            // material connected to both layers is tagged once for each.
+            outMat = outMat.Copy();
+            innerMat = innerMat.Copy();
             Foamonary foamonary1 = outMat.Entries.First().Value as Foamonary;
-            // The name is added to the material object that was passed in, so the caller's setting
-            // also carries it.
             foamonary1.AddValue("name", "buildings_layer1");
             setting.AddSetting(outMat);
 

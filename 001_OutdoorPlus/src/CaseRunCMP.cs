@@ -137,6 +137,7 @@ namespace OutdoorPlus
             if (prepare && _preparing) prepare = false;
             // The flags stay set until the reset that ResetInput schedules has happened, so a
             // solve that comes while a toggle still reads true does not start the same step again.
+            // The reset is scheduled as the step starts, so it also comes when the step throws.
             if (run && _running) run = false;
 
             // The warning is only reported; the selected engine is still called even when it is
@@ -150,21 +151,21 @@ namespace OutdoorPlus
                 if (prepare)
                 {
                     _preparing = true;
+                    ResetInput("Prepare");
                     // A failed backup is reported, but meshing continues anyway.
                     try { umfCase.EnsureInitialRegionBackups(); }
                     catch (Exception bex) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Backup failed: " + bex.Message); }
                     logs = umfCase.RunMeshingBlueCFD(parallel);
                     File.WriteAllText(Path.Combine(umfCase.CaseDir, "prepareLog.txt"), logs);
                     Analytics.TrackMeshCase("BlueCFD", "outdoor+");
-                    ResetInput("Prepare");
                 }
 
                 if (run)
                 {
                     _running = true;
+                    ResetInput("Run");
                     logs = umfCase.RunSimulationBlueCFD(parallel);
                     Analytics.TrackSimulateCase("BlueCFD", "outdoor+");
-                    ResetInput("Run");
                 }
             }
             else if (selectedOption == "WSL")
@@ -172,20 +173,20 @@ namespace OutdoorPlus
                 if (prepare)
                 {
                     _preparing = true;
+                    ResetInput("Prepare");
                     try { umfCase.EnsureInitialRegionBackups(); }
                     catch (Exception bex) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Backup failed: " + bex.Message); }
                     logs = umfCase.RunMeshingWSL(parallel);
                     File.WriteAllText(Path.Combine(umfCase.CaseDir, "prepareLog.txt"), logs);
                     Analytics.TrackMeshCase("WSL", "outdoor+");
-                    ResetInput("Prepare");
                 }
 
                 if (run)
                 {
                     _running = true;
+                    ResetInput("Run");
                     logs = umfCase.RunSimulationWSL(parallel);
                     Analytics.TrackSimulateCase("WSL", "outdoor+");
-                    ResetInput("Run");
                 }
             }
             else if (selectedOption == "Docker")
@@ -193,20 +194,20 @@ namespace OutdoorPlus
                 if (prepare)
                 {
                     _preparing = true;
+                    ResetInput("Prepare");
                     try { umfCase.EnsureInitialRegionBackups(); }
                     catch (Exception bex) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Backup failed: " + bex.Message); }
                     logs = umfCase.RunMeshingDocker(parallel);
                     File.WriteAllText(Path.Combine(umfCase.CaseDir, "prepareLog.txt"), logs);
                     Analytics.TrackMeshCase("Docker", "outdoor+");
-                    ResetInput("Prepare");
                 }
 
                 if (run)
                 {
                     _running = true;
+                    ResetInput("Run");
                     logs = umfCase.RunSimulationDocker(parallel);
                     Analytics.TrackSimulateCase("Docker", "outdoor+");
-                    ResetInput("Run");
                 }
             }
 

@@ -63,29 +63,34 @@ namespace OutdoorPlus
             string tempDir = Path.Combine(Path.GetTempPath(), "gmsh_" + Guid.NewGuid().ToString());
             Directory.CreateDirectory(tempDir);
 
-            if (isMac)
+            try
             {
-                ExtractTgz(downloadedFile, tempDir);
+                if (isMac)
+                {
+                    ExtractTgz(downloadedFile, tempDir);
+                }
+                else
+                {
+                    ZipFile.ExtractToDirectory(downloadedFile, tempDir);
+                }
+
+                string[] extractedFiles = Directory.GetFiles(tempDir, "*.*", SearchOption.AllDirectories);
+
+                foreach (string file in extractedFiles)
+                {
+                    string fileName = Path.GetFileName(file);
+                    string destPath = Path.Combine(infoDir, fileName);
+                    if (File.Exists(destPath)) File.Delete(destPath);
+                    File.Copy(file, destPath);
+                }
             }
-            else
+            finally
             {
-                ZipFile.ExtractToDirectory(downloadedFile, tempDir);
+                // Clean up temp dir, whether extraction succeeded or failed
+                try { Directory.Delete(tempDir, true); } catch { }
+
+                try { File.Delete(downloadedFile); } catch { }
             }
-
-            string[] extractedFiles = Directory.GetFiles(tempDir, "*.*", SearchOption.AllDirectories);
-
-            foreach (string file in extractedFiles)
-            {
-                string fileName = Path.GetFileName(file);
-                string destPath = Path.Combine(infoDir, fileName);
-                if (File.Exists(destPath)) File.Delete(destPath);
-                File.Copy(file, destPath);
-            }
-
-            // Clean up temp dir
-            try { Directory.Delete(tempDir, true); } catch { }
-
-            try { File.Delete(downloadedFile); } catch { }
 
             // Guards against an archive whose layout lacks a binary of the expected name.
             if (!File.Exists(binary))
@@ -105,7 +110,7 @@ namespace OutdoorPlus
                 // check the result.
                 chmodInfo.ArgumentList.Add("+x");
                 chmodInfo.ArgumentList.Add(binary);
-                Process.Start(chmodInfo)?.WaitForExit(5000);
+                using (var chmod = Process.Start(chmodInfo)) chmod?.WaitForExit(5000);
             }
 
             return binary;
@@ -158,12 +163,12 @@ namespace OutdoorPlus
 
             using (var proc = Process.Start(startInfo))
             {
-                // Waits at most 60 seconds; ExitCode is read afterwards, so an unfinished process
-                // throws rather than reporting failure.
-                proc?.WaitForExit(60000);
+                // stderr is read while tar runs, so a full pipe cannot stall it; the read ends when
+                // tar exits, and ExitCode is read only after the process has ended.
+                string stderr = proc?.StandardError.ReadToEnd() ?? "unknown error";
+                proc?.WaitForExit();
                 if (proc?.ExitCode != 0)
                 {
-                    string stderr = proc?.StandardError.ReadToEnd() ?? "unknown error";
                     throw new Exception("Failed to extract GMSH archive: " + stderr);
                 }
             }
@@ -275,7 +280,8 @@ namespace OutdoorPlus
         {
             foreach (var proc in Process.GetProcessesByName("gmsh"))
             {
-                yield return new ProcessWrapper(proc);
+                // Each process is disposed once the caller has moved past it.
+                using (proc) yield return new ProcessWrapper(proc);
             }
         }
 

@@ -16,12 +16,8 @@ namespace OutdoorPlus
                 return null;
             }
 
-            // return a memory stream from these bytes
-            using (MemoryStream memory = new MemoryStream(iconBytes))
-            {
-                // return the bitmap to icon constructor
-                return new Bitmap(memory);
-            }
+            // the bitmap keeps its memory stream open for its lifetime
+            return new Bitmap(new MemoryStream(iconBytes));
         }
     }
 }

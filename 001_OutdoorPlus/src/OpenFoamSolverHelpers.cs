@@ -120,8 +120,9 @@ namespace OutdoorPlus
                     // other worker output.
                     Console.WriteLine("Canceling ...");
 
-                    // wait for the task to finish
-                    await task;
+                    // wait for the task to finish; a cancelled or failed task ends the wait without
+                    // throwing here, and the continuation below handles its outcome
+                    await Task.WhenAny(task);
 
                     // close the dialog
                     this.Close();
@@ -169,9 +170,9 @@ namespace OutdoorPlus
             this.Closing += (s, e) =>
             {
                 // Closing the window always requests cancellation, even when the work is already
-                // done; the dialog does not wait for the worker here.
+                // done; the dialog does not wait for the worker here. The window is already
+                // closing, so Close is not called again.
                 cancelToken.Cancel();
-                this.Close();
             };
 
             // Modern layout organization
@@ -214,11 +215,14 @@ namespace OutdoorPlus
             layout.EndVertical();
             this.Content = layout;
 
-            // Redirect console output to our UI
+            // Redirect console output to our UI, and back to where it went when the dialog closes
+            var consoleOut = Console.Out;
             Console.SetOut(new ProgressWriter<T>(this, SynchronizationContext.Current));
+            this.Closed += (s, e) => Console.SetOut(consoleOut);
 
-            // The continuation runs whether the task succeeded, faulted or was cancelled; reading
-            // Result on a faulted or cancelled task throws, so Output stays unset in that case.
+            // The continuation runs whether the task succeeded, faulted or was cancelled; Output is
+            // set only from a task that ran to completion, and the button turns into Close in
+            // every case.
             Task<T> run = task;
             run.ContinueWith((r) =>
             {
@@ -230,7 +234,7 @@ namespace OutdoorPlus
                         (object state) =>
                         {
                             this.Spinner.Visible = false;
-                            this.Output = run.Result;
+                            if (run.Status == TaskStatus.RanToCompletion) this.Output = run.Result;
                             cancel.Text = "Close";
                             cancel.ToolTip = "Close the dialog (Enter/Esc)";
                             this.DefaultButton = cancel;

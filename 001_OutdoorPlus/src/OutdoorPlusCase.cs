@@ -393,8 +393,8 @@ namespace OutdoorPlus
                     "reconstructPar -constant -latestTime -noFields 2>&1 | tee -a 05_snappyHexMesh_veg.txt",
                     $"rm -rf constant/{VegetationRegion.Name}/polyMesh",
                     $"mv constant/polyMesh constant/{VegetationRegion.Name}/",
-                    $"createPatch -region vegetation -overwrite 2>&1 | tee -a 06_createPatch_veg.txt",
-                    $"changeDictionary -region vegetation 2>&1 | tee -a 07_changeDictionary_veg.txt",
+                    $"createPatch -region {VegetationRegion.Name} -overwrite 2>&1 | tee -a 06_createPatch_veg.txt",
+                    $"changeDictionary -region {VegetationRegion.Name} 2>&1 | tee -a 07_changeDictionary_veg.txt",
                     $"rm -rf constant/polyMesh.bckp"
                 };
                 command.AddRange(snappyHexMeshCmdsParallel);
@@ -408,8 +408,8 @@ namespace OutdoorPlus
                     "snappyHexMesh -overwrite 2>&1 | tee -a 05_snappyHexMesh_veg.txt",
                     $"rm -rf constant/{VegetationRegion.Name}/polyMesh",
                     $"mv constant/polyMesh constant/{VegetationRegion.Name}/",
-                    "createPatch -region vegetation -overwrite 2>&1 | tee -a 06_createPatch_air.txt",
-                    "changeDictionary -region vegetation 2>&1 | tee -a 07_changeDictionary_air.txt",
+                    $"createPatch -region {VegetationRegion.Name} -overwrite 2>&1 | tee -a 06_createPatch_air.txt",
+                    $"changeDictionary -region {VegetationRegion.Name} 2>&1 | tee -a 07_changeDictionary_air.txt",
                     $"rm -rf constant/polyMesh.bckp"
                 };
                 command.AddRange(snappyHexMeshCmdsSerial);
@@ -598,7 +598,7 @@ namespace OutdoorPlus
             psi.ArgumentList.Add(batPath);
             // Blocks until the script has finished, so terrain.obj exists before it is finalised
             // on the next line.
-            Process.Start(psi)?.WaitForExit();
+            using (var process = Process.Start(psi)) process?.WaitForExit();
 
             FinalizeTerrainExtraction("terrain.obj", "terrain");
             return "Terrain extraction complete";
@@ -950,7 +950,7 @@ namespace OutdoorPlus
             // joined command runs.
             psi.ArgumentList.Add("-lc");
             psi.ArgumentList.Add(linuxCmd);
-            var wslProcess = Process.Start(psi);
+            using var wslProcess = Process.Start(psi);
 
             // Blocks until WSL exits, so the extracted surface is finalised only after the command
             // chain has ended.

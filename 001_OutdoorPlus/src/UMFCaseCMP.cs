@@ -266,9 +266,8 @@ public class UMFCaseCMP : GH_BL
             // Check if async task is already running - ignore if so
             if (_writeTask is not null && !_writeTask.IsCompleted)
             {
-                // Pressing Write again while a write is still running is ignored rather than
-                // queued.
-                ResetInput("Write");
+                // A solve while a write is still running starts nothing and leaves Write on, so
+                // the solve that the finished write schedules takes up its result.
                 return;
             }
             

@@ -28,15 +28,8 @@ namespace OutdoorPlus
                     return null; // Return null if there are no icon bytes.
                 }
 
-                Bitmap bmp;
-                // The bitmap is built inside the using block, so the stream is disposed once the
-                // constructor returns.
-                using (var ms = new System.IO.MemoryStream(iconBytes))
-                {
-                    bmp = new Bitmap(ms);
-                }
-
-                return bmp;
+                // The stream stays open for the bitmap's lifetime, as the bitmap needs it.
+                return new Bitmap(new System.IO.MemoryStream(iconBytes));
             }
         }
 

@@ -136,8 +136,8 @@ public class UMFMesh
         var ownerFile = Path.Combine(CaseDir, "constant", region, "polyMesh", "owner");
         var neighbourFile = Path.Combine(CaseDir, "constant", region, "polyMesh", "neighbour");
 
-        // Both files are read with the same chunkSize and offset, so position i in each list means
-        // the same face only within that window.
+        // Both files are read with the same chunkSize and offset, so position i in each list is
+        // face offset + i in both.
         var owners = ReadValuesBetweenParentheses(ownerFile, chunkSize, offset);
         var neighbours = ReadValuesBetweenParentheses(neighbourFile, chunkSize, offset);
 
@@ -150,9 +150,8 @@ public class UMFMesh
                 faceIds = new List<int>();
                 CellIndices[cellId] = faceIds;
             }
-            // The stored face id is the position inside the chunk, not offset + i, so with a
-            // nonzero offset it is relative to the chunk start.
-            faceIds.Add(i);
+            // The stored face id is the absolute face index, offset + i.
+            faceIds.Add(offset + i);
         }
 
         // Neighbour lists cover internal faces only, so they are shorter than owner lists, and the
@@ -165,7 +164,7 @@ public class UMFMesh
                 faceIds = new List<int>();
                 CellIndices[cellId] = faceIds;
             }
-            faceIds.Add(i);
+            faceIds.Add(offset + i);
         }
     }
 
@@ -274,8 +273,7 @@ public class UMFMesh
     public (List<string>, List<int>) GetCellZones()
     {
         var faceIndices = new List<int>();
-        // The names and indices come from the CellZones dictionary, which the load methods do not
-        // fill, so both lists stay empty until something else adds entries.
+        // The names and indices come from the CellZones dictionary, which LoadCellZones fills.
         var cellZonesNames = new List<string>(CellZones.Keys);
         // Indices of all zones are concatenated, so the boundary between one zone and the next is
         // not kept.
@@ -342,6 +340,7 @@ public class UMFMesh
                     // Indices from each zone are appended to one flat list, in the same order as
                     // cellZoneNames.
                     faceIndices.AddRange(currentFaceIndices);
+                    CellZones[cellZoneNames[cellZoneNames.Count - 1]] = currentFaceIndices;
                     currentFaceIndices = null;
                     readingFaceIndices = false;
                 }

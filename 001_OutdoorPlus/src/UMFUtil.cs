@@ -65,7 +65,7 @@ namespace OutdoorPlus
 
             byte[] fileBytes = null;
 
-            using (var stream = assembly.GetManifestResourceStream(templateName))
+            using (var stream = assembly.GetManifestResourceStream(resourceName))
             {
                 if (stream == null)
                 {
@@ -730,16 +730,16 @@ namespace OutdoorPlus
                 }
 
                 var sb = new StringBuilder();
-                // Each n-gon is written as one more f line from its face index list, without the
-                // +1 shift, after the faces it is made of have already been written.
+                // Each n-gon is written as one more f line from its boundary vertices, shifted by
+                // one like the faces, after the faces it is made of have already been written.
                 foreach (var ngon in mesh.Ngons)
                 {
                     sb.Clear();
                     sb.Append("f");
 
-                    foreach (var v in ngon.FaceIndexList())
+                    foreach (var v in ngon.BoundaryVertexIndexList())
                     {
-                        sb.Append(" ").Append(v);
+                        sb.Append(" ").Append(v + 1);
                     }
                     writer.WriteLine(sb.ToString());
                 }

@@ -35,10 +35,7 @@ namespace Indoor.CMP
                 var bytes = Properties.Resources.Eddy_Indoor__Indoor_CO2Emitter;
                 // A missing resource yields no icon rather than an exception.
                 if (bytes == null) return null;
-                using (var stream = new MemoryStream(bytes))
-                {
-                    return new Bitmap(stream);
-                }
+                return new Bitmap(new MemoryStream(bytes));
             }
         }
 

@@ -31,10 +31,7 @@ namespace Indoor.CMP
             {
                 var bytes = Properties.Resources.indoor_wall;
                 if (bytes == null) return null;
-                using (var stream = new MemoryStream(bytes))
-                {
-                    return new Bitmap(stream);
-                }
+                return new Bitmap(new MemoryStream(bytes));
             }
         }
 

@@ -33,10 +33,7 @@ namespace Indoor.CMP
             {
                 var bytes = Properties.Resources.Eddy_Indoor__Indoor_ViralEmitter;
                 if (bytes == null) return null;
-                using (var stream = new MemoryStream(bytes))
-                {
-                    return new Bitmap(stream);
-                }
+                return new Bitmap(new MemoryStream(bytes));
             }
         }
 

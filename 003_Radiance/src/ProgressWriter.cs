@@ -40,7 +40,7 @@ namespace Radiance
                 if (value != null && value.StartsWith(ProgressKey))
                 {
                     // "{%} 42.5" gives 0.425; lines that fail to parse are dropped, not logged.
-                    if (float.TryParse(value.AsSpan(ProgressKey.Length), out float pct))
+                    if (float.TryParse(value.AsSpan(ProgressKey.Length), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float pct))
                         _dialog.Progress = pct / 100f;
                 }
                 else

@@ -156,7 +156,8 @@ namespace Radiance
                     }
 
                     Mesh[] fm = Mesh.CreateFromBrep(b, mp);
-                    foreach (Mesh m in fm) outputMesh.Append(m);
+                    // A face that fails to mesh gives null and is skipped.
+                    if (fm != null) foreach (Mesh m in fm) outputMesh.Append(m);
                 }
 
             }

@@ -89,6 +89,13 @@ namespace Rhino.Geometry
     public partial class Polyline
     {
         public BoundingBox BoundingBox => new BoundingBox(this);
+        /// <summary>The index of the point nearest to testPoint.</summary>
+        public int ClosestIndex(Point3d testPoint)
+        {
+            int best = 0;
+            for (int i = 1; i < Count; i++) if (this[i].DistanceTo(testPoint) < this[best].DistanceTo(testPoint)) best = i;
+            return best;
+        }
     }
 
     public partial class PolylineCurve

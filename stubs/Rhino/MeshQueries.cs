@@ -330,7 +330,7 @@ namespace Rhino.Geometry
 
     public partial class MeshNgon
     {
-        public uint[] FaceIndexList() => new uint[0];
+        public uint[] BoundaryVertexIndexList() => new uint[0];
     }
 
     public partial class QuadRemeshParameters

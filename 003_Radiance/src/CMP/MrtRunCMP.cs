@@ -69,7 +69,7 @@ namespace Radiance.CMP
                 // A missing resource yields no icon instead of throwing.
                 var bytes = Properties.Resources.Eddy_MRT_System;
                 if (bytes == null) return null;
-                using (var ms = new MemoryStream(bytes)) return new Bitmap(ms);
+                return new Bitmap(new MemoryStream(bytes));
             }
         }
 

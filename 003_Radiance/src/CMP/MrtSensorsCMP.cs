@@ -27,7 +27,7 @@ namespace Radiance.CMP
             {
                 var bytes = Properties.Resources.Eddy_SensorFromMesh;
                 if (bytes == null) return null;
-                using (var ms = new MemoryStream(bytes)) return new Bitmap(ms);
+                return new Bitmap(new MemoryStream(bytes));
             }
         }
 

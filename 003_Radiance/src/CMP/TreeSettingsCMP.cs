@@ -31,7 +31,7 @@ namespace Radiance.CMP
             {
                 var bytes = Properties.Resources.Eddy_MRT_Tree_Settings as byte[];
                 if (bytes == null) return null;
-                using (var ms = new System.IO.MemoryStream(bytes)) return new Bitmap(ms);
+                return new Bitmap(new System.IO.MemoryStream(bytes));
             }
         }
 

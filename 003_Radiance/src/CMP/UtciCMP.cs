@@ -39,7 +39,7 @@ namespace Radiance.CMP
             {
                 var bytes = Properties.Resources.Eddy_calUTCI as byte[];
                 if (bytes == null) return null;
-                using (var ms = new System.IO.MemoryStream(bytes)) return new Bitmap(ms);
+                return new Bitmap(new System.IO.MemoryStream(bytes));
             }
         }
 

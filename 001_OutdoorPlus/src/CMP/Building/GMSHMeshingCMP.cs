@@ -238,7 +238,7 @@ namespace OutdoorPlus.CMP.Building
                 logOutput.AppendLine("");
 
                 // Capture gmsh output in real-time
-                var proc = new Process();
+                using var proc = new Process();
                 proc.StartInfo = psi;
                 
                 // Output and error events can arrive on different threads, and StringBuilder is
@@ -281,6 +281,9 @@ namespace OutdoorPlus.CMP.Building
                         // Kill can throw if the process has already exited. That case is ignored,
                         // since the run is being abandoned anyway.
                         try { proc.Kill(); } catch { }
+                        // Waits until the output handlers have delivered their last lines, so none
+                        // appends while the log below is written.
+                        proc.WaitForExit();
                         sw.Stop();
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Meshing cancelled by user (ESC).");
                         Message = "Canceled";
@@ -292,6 +295,9 @@ namespace OutdoorPlus.CMP.Building
                         return;
                     }
                 }
+                // The untimed wait returns once the output handlers have delivered their last
+                // lines, so none appends while the log below is written.
+                proc.WaitForExit();
                 sw.Stop();
                 
                 logOutput.AppendLine("");
@@ -494,7 +500,8 @@ namespace OutdoorPlus.CMP.Building
             
             // --- Post-Process: Remove faces lying in the plane Z=0 ---
 
-            double tolerance = RhinoDoc.ActiveDoc != null ? RhinoDoc.ActiveDoc.ModelAbsoluteTolerance : 0.001;
+            // The STL is in millimetres, so the model tolerance is converted to millimetres.
+            double tolerance = RhinoDoc.ActiveDoc != null ? RhinoDoc.ActiveDoc.ModelAbsoluteTolerance * RhinoMath.UnitScale(RhinoDoc.ActiveDoc.ModelUnitSystem, UnitSystem.Millimeters) : 0.001;
             var facesToDelete = new List<int>();
             
             for (int i = 0; i < mesh.Faces.Count; i++) 

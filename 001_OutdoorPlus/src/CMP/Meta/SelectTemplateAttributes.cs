@@ -21,6 +21,8 @@ namespace OutdoorPlus.CMP.Meta
         /// </summary>
         private bool m_mouseOverButton = false;
         private bool m_mouseOverBranch = false;
+        // The last menu shown; it is disposed when the next one opens.
+        private ContextMenuStrip m_menu;
 
         /// <summary>
         /// Both rectangles are recomputed on every Layout pass. Hit tests and tooltips read them,
@@ -258,7 +260,8 @@ namespace OutdoorPlus.CMP.Meta
                     // The menu is shown even when the owner is not a SelectTemplateCMP, in which
                     // case it is empty. Right-clicks on the button fall through to the base
                     // handler.
-                    ContextMenuStrip rcmenu = new ContextMenuStrip();
+                    m_menu?.Dispose();
+                    ContextMenuStrip rcmenu = m_menu = new ContextMenuStrip();
                     var cmp = Owner as SelectTemplateCMP;
                     if (cmp != null)
                     {

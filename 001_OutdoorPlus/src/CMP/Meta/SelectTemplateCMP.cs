@@ -29,6 +29,7 @@ namespace OutdoorPlus.CMP.Meta
 
         // External repository states
         private Dictionary<string, bool> externalFetchStates = new Dictionary<string, bool>();
+        private Dictionary<string, string> externalFetchErrors = new Dictionary<string, string>();
 
         // Default repository settings
         private static string RepoOwner = "Eddy3D-Dev";
@@ -110,13 +111,13 @@ namespace OutdoorPlus.CMP.Meta
             var extraDirs = new List<string>();
             DA.GetDataList(0, extraDirs);
 
-            // Trigger cache loading or fetching on first run (no valid file cache)
-            if (cache.Files.Count == 0 && !isFetching && errorMessage == null)
+            // Trigger cache loading or fetching on first run (no synced list, which may be empty)
+            if (cache.LastSyncedSha == null && !isFetching && errorMessage == null)
             {
                 LoadTemplateCache();
-                // A fetch starts only when no usable list was found on disk. A loaded
+                // A fetch starts only when no synced list was found on disk. A loaded
                 // template_list.json is shown without touching the network.
-                if (cache.Files.Count == 0 && !isFetching)
+                if (cache.LastSyncedSha == null && !isFetching)
                 {
                     FetchGithubFilesAsync();
                 }
@@ -150,7 +151,7 @@ namespace OutdoorPlus.CMP.Meta
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, "✨ Template update available! Right-click or use 'Select Template' to sync.");
             }
-            else if (isFetching || (cache.Files.Count == 0 && errorMessage == null))
+            else if (isFetching || (cache.LastSyncedSha == null && errorMessage == null))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, "Syncing templates from GitHub...");
             }
@@ -187,16 +188,19 @@ namespace OutdoorPlus.CMP.Meta
                         info.Owner, info.Repo, info.Branch ?? "HEAD"
                     );
 
-                    // Trigger fetch if directory is empty or doesn't exist
-                    if (!Directory.Exists(localRepoDir) || Directory.GetFiles(localRepoDir, "*.gh*", SearchOption.AllDirectories).Length == 0)
+                    // Trigger fetch if the sub-path's directory is empty or doesn't exist
+                    string localPathDir = Path.Combine(localRepoDir, info.Path ?? "");
+                    if (!Directory.Exists(localPathDir) || Directory.GetFiles(localPathDir, "*.gh*", SearchOption.AllDirectories).Length == 0)
                     {
                         // Fetch state is keyed by the exact input string. Two spellings of the
-                        // same URL are tracked separately.
-                        if (!externalFetchStates.TryGetValue(input, out bool fetching) || !fetching)
+                        // same URL are tracked separately. A URL is fetched once per session.
+                        if (!externalFetchStates.ContainsKey(input))
                         {
                             FetchExternalGithubFilesAsync(input, info);
                         }
                     }
+                    if (externalFetchErrors.TryGetValue(input, out var fetchError))
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, fetchError);
 
                     // Read local cached files
                     if (Directory.Exists(localRepoDir))
@@ -205,7 +209,7 @@ namespace OutdoorPlus.CMP.Meta
                         foreach (var f in externalFiles)
                         {
                             // If there's a sub-path (e.g. /tree/main/CFD), restrict to files in that path
-                            if (string.IsNullOrEmpty(info.Path) || f.Replace("\\", "/").Contains(info.Path))
+                            if (string.IsNullOrEmpty(info.Path) || Path.GetRelativePath(localRepoDir, f).Replace("\\", "/").StartsWith(info.Path))
                             {
                                 discoveredPaths.Add(f);
                             }
@@ -224,7 +228,10 @@ namespace OutdoorPlus.CMP.Meta
                                         f.EndsWith(".ghx", StringComparison.OrdinalIgnoreCase));
                         discoveredPaths.AddRange(files);
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Could not search {input}: {ex.Message}");
+                    }
                 }
             }
 
@@ -334,12 +341,12 @@ namespace OutdoorPlus.CMP.Meta
             }
             catch (Exception ex)
             {
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Failed to fetch external templates from {inputUrl}: {ex.Message}");
+                externalFetchErrors[inputUrl] = $"Failed to fetch external templates from {inputUrl}: {ex.Message}";
             }
             finally
             {
                 // Always clears the in-progress flag and re-solves on the UI thread. The new files
-                // then appear in the output, or a later solve can try again after a failure.
+                // then appear in the output, or the failure is reported; the URL is not fetched again.
                 externalFetchStates[inputUrl] = false;
                 RhinoApp.InvokeOnUiThread(() => ExpireSolution(true));
             }
@@ -661,6 +668,7 @@ namespace OutdoorPlus.CMP.Meta
             var forceRefreshItem = GH_DocumentObject.Menu_AppendItem(menu, "🔄 Force Refresh Main List", (sender, e) =>
             {
                 // Clear cache and fetch again
+                errorMessage = null;
                 ClearMainTemplateCache();
                 // A fetch is started only if clearing did not set an error. Otherwise the
                 // component is re-solved to show the message.

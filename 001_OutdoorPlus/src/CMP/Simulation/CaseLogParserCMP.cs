@@ -405,7 +405,7 @@ namespace OutdoorPlus.CMP.Simulation
             }
 
             // Check for checkMesh failures
-            if (fileName.StartsWith("checkMesh", StringComparison.OrdinalIgnoreCase))
+            if (stepName.StartsWith("checkMesh", StringComparison.OrdinalIgnoreCase))
             {
                 var lines = content.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var rawLine in lines)

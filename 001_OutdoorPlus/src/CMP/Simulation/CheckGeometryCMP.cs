@@ -54,7 +54,7 @@ namespace OutdoorPlus.CMP.Simulation
         /// Logs of the last completed run, re-emitted on solves where Check is off so the output
         /// does not go empty.
         /// </summary>
-        private List<string> _cachedLogs = new List<string>();
+        private List<string> _cachedLogs = null;
 
         public CheckGeometryCMP()
             : base("Check Geometry", "Check Geo", "Tests for buildings and trees for Eddy3D-OutdoorPlus simulation.", "Eddy3D", "13 | Outdoor+ · Simulation")
@@ -110,7 +110,7 @@ namespace OutdoorPlus.CMP.Simulation
             // there has never been a run in this session.
             if (!run)
             {
-                if (_visualResults.Count == 0)
+                if (_cachedLogs == null)
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Set 'Run' to true to run the checks.");
                 else
                     DA.SetDataList(0, _cachedLogs);

@@ -351,20 +351,18 @@ namespace OutdoorPlus.CMP.Terrain
                     var dx = box.Max.X - box.Min.X;
                     var dy = box.Max.Y - box.Min.Y;
 
-                    // The loop count comes from the spacing value itself, not from region size
-                    // divided by spacing. A spacing of 10 gives an 11 x 11 sample grid (121
-                    // points) and a spacing of 25 gives 26 x 26 (676 points). This holds whatever
-                    // the region's extent.
-                    int divs = (int)gridSpacing;
-                    for (int i = 0; i <= divs; i++)
+                    // The division count along each side is the region's extent divided by the
+                    // spacing, rounded up: a 50-unit side at spacing 10 gives 5 divisions (6
+                    // points), so no step is longer than the spacing.
+                    int divsU = Math.Max(1, (int)Math.Ceiling(dx / gridSpacing));
+                    int divsV = Math.Max(1, (int)Math.Ceiling(dy / gridSpacing));
+                    for (int i = 0; i <= divsU; i++)
                     {
-                        for (int j = 0; j <= divs; j++)
+                        for (int j = 0; j <= divsV; j++)
                         {
-                            // Parameters step by extent/spacing. For a 200-unit-wide box and
-                            // spacing 10, u advances 20 per step. These values are passed straight
-                            // to PointAt as surface parameters.
-                            double u = (dx / gridSpacing) * i;
-                            double v = (dy / gridSpacing) * j;
+                            // Parameters step evenly across the surface's own domain.
+                            double u = surf.Domain(0).ParameterAt((double)i / divsU);
+                            double v = surf.Domain(1).ParameterAt((double)j / divsV);
                             var pt = surf.PointAt(u, v);
                             points.Add(pt);
                         }
@@ -537,8 +535,9 @@ namespace OutdoorPlus.CMP.Terrain
 
                     if (terrainEdges.Length == 0 || baseEdges.Length == 0) return boundaryMesh;
 
-                    // Only the first naked-edge loop of each mesh is used. Vertices are paired by
-                    // position in the loop, and any extra vertices in the longer loop get no wall.
+                    // Only the first naked-edge loop of each mesh is used. Each terrain vertex is
+                    // paired with the nearest base-loop vertex, the one below it, whatever vertex
+                    // or direction either loop starts with.
                     var terrainBoundary = terrainEdges[0];
                     var baseBoundary = baseEdges[0];
 
@@ -550,8 +549,8 @@ namespace OutdoorPlus.CMP.Terrain
                         // none until CombineIdentical merges them when the meshes are combined.
                         var v1 = boundaryMesh.Vertices.Add(terrainBoundary[i]);
                         var v2 = boundaryMesh.Vertices.Add(terrainBoundary[i + 1]);
-                        var v3 = boundaryMesh.Vertices.Add(baseBoundary[i]);
-                        var v4 = boundaryMesh.Vertices.Add(baseBoundary[i + 1]);
+                        var v3 = boundaryMesh.Vertices.Add(baseBoundary[baseBoundary.ClosestIndex(terrainBoundary[i])]);
+                        var v4 = boundaryMesh.Vertices.Add(baseBoundary[baseBoundary.ClosestIndex(terrainBoundary[i + 1])]);
 
                         // Each strip between two terrain vertices and the two matching base
                         // vertices is split into two triangles.

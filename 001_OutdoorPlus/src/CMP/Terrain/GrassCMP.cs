@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Grasshopper.Kernel;
 using MetaFOAM;
 using Rhino.Geometry;
@@ -108,16 +109,16 @@ namespace OutdoorPlus.CMP.Terrain
 
             var foamonary = new Foamonary();
             foamonary.AddFoamanary("grassPatches", (Foamonary)grassEntries);
-            // Values are formatted with the current culture, so on a machine using a decimal comma
-            // 0.2 is written as "0,2".
-            foamonary.AddValue("Cd", $"{cd}");
-            foamonary.AddValue("LAI", $"{lai}");
-            foamonary.AddValue("LAD", $"{lad}");
-            foamonary.AddValue("nEvapSides", $"{nEvapSides}");
-            foamonary.AddValue("beta", $"{beta}");
-            foamonary.AddValue("betaLW", $"{betaLW}");
-            foamonary.AddValue("albedoSoil", $"{albedoSoil}");
-            foamonary.AddValue("rs", $"{rs}");
+            // Values are formatted with the invariant culture, so 0.2 is written as "0.2" on any
+            // machine.
+            foamonary.AddValue("Cd", Convert.ToString(cd, CultureInfo.InvariantCulture));
+            foamonary.AddValue("LAI", Convert.ToString(lai, CultureInfo.InvariantCulture));
+            foamonary.AddValue("LAD", Convert.ToString(lad, CultureInfo.InvariantCulture));
+            foamonary.AddValue("nEvapSides", Convert.ToString(nEvapSides, CultureInfo.InvariantCulture));
+            foamonary.AddValue("beta", Convert.ToString(beta, CultureInfo.InvariantCulture));
+            foamonary.AddValue("betaLW", Convert.ToString(betaLW, CultureInfo.InvariantCulture));
+            foamonary.AddValue("albedoSoil", Convert.ToString(albedoSoil, CultureInfo.InvariantCulture));
+            foamonary.AddValue("rs", Convert.ToString(rs, CultureInfo.InvariantCulture));
 
             // The final false argument is passed for every Entry built in these components.
             setting.AddEntry(new Entry(

@@ -172,13 +172,14 @@ namespace OutdoorPlus.Metrics.PET_Hoeppe
             double[] guess = { 38.0, 40.0, 40.0 };
             // Broyden's method drives the three balances (core, skin, clothing) to zero together,
             // to an absolute tolerance of 1E-8 within at most 10000 iterations; the warm start
-            // (38, 40, 40) is the shared initial point. A failed solve comes back as NaN, which
-            // Calculate checks before any further step.
-            double[] solution = Broyden.FindRoot(t =>
+            // (38, 40, 40) is the shared initial point. A solve that does not converge comes back
+            // as NaN, which Calculate checks before any further step.
+            if (!Broyden.TryFindRootWithJacobianStep(t =>
                 {
                     var balance = Syst(t, _env.AirTemperatureC, _env.MeanRadiantTemperatureC, false);
                     return new[] { balance.CoreBalance, balance.SkinBalance, balance.ClothingBalance };
-                }, guess, 1E-8, 10000, 1E-4);
+                }, guess, 1E-8, 10000, 1E-4, out double[] solution))
+                return (double.NaN, double.NaN, double.NaN);
             return (solution[0], solution[1], solution[2]);
         }
 
