@@ -105,15 +105,16 @@ namespace OutdoorPlus
             // air/vegetationProperties.
             Address addressVeg = new Address(TopFolder.SystemConstant, "air", "vegetationProperties");
             // Except Cd, each value is prefixed by its name and a seven-term bracket of exponents,
-            // e.g. l becomes "l       [ 0 1 0 0 0 0 0 ] 0.1"; Cd is written bare.
+            // e.g. l becomes "l       [ 0 1 0 0 0 0 0 ] 0.1"; Cd is written bare. Numbers keep a
+            // decimal point under any culture.
             return new Setting(new List<Entry>
             {
-                new Entry(addressVeg, new EntryKey("simplifiedVegetationCoeffs", "Cd"), $"{Cd}", false),
-                new Entry(addressVeg, new EntryKey("simplifiedVegetationCoeffs", "C"), $"C       [ 0 -1 0.5 0 0 0 0 ] {C}", false),
-                new Entry(addressVeg, new EntryKey("simplifiedVegetationCoeffs", "l"), $"l       [ 0 1 0 0 0 0 0 ] {l}", false),
-                new Entry(addressVeg, new EntryKey("simplifiedVegetationCoeffs", "rsMin"), $"rsMin   [ 0 -1 1 0 0 0 0 ] {rsMin}", false),
-                new Entry(addressVeg, new EntryKey("simplifiedVegetationCoeffs", "nEvapSides"), $"nEvapSides [ 0 0 0 0 0 0 0 ] {nEvapSides}", false),
-                new Entry(addressVeg, new EntryKey("simplifiedVegetationCoeffs", "kc"), $"kc      [ 0 0 0 0 0 0 0 ] {kc}", false),
+                new Entry(addressVeg, new EntryKey("simplifiedVegetationCoeffs", "Cd"), FormattableString.Invariant($"{Cd}"), false),
+                new Entry(addressVeg, new EntryKey("simplifiedVegetationCoeffs", "C"), FormattableString.Invariant($"C       [ 0 -1 0.5 0 0 0 0 ] {C}"), false),
+                new Entry(addressVeg, new EntryKey("simplifiedVegetationCoeffs", "l"), FormattableString.Invariant($"l       [ 0 1 0 0 0 0 0 ] {l}"), false),
+                new Entry(addressVeg, new EntryKey("simplifiedVegetationCoeffs", "rsMin"), FormattableString.Invariant($"rsMin   [ 0 -1 1 0 0 0 0 ] {rsMin}"), false),
+                new Entry(addressVeg, new EntryKey("simplifiedVegetationCoeffs", "nEvapSides"), FormattableString.Invariant($"nEvapSides [ 0 0 0 0 0 0 0 ] {nEvapSides}"), false),
+                new Entry(addressVeg, new EntryKey("simplifiedVegetationCoeffs", "kc"), FormattableString.Invariant($"kc      [ 0 0 0 0 0 0 0 ] {kc}"), false),
             });
         }
 
