@@ -35,9 +35,9 @@ namespace Radiance.CMP
         {
             get
             {
-                // If the resource is missing or is not a byte array, the component shows no icon
+                // If the resource is missing, the component shows no icon
                 // instead of throwing.
-                var bytes = Properties.Resources.Eddy_MRT_Surface_Settings as byte[];
+                var bytes = Properties.Resources.Eddy_MRT_Surface_Settings;
                 if (bytes == null) return null;
                 return new Bitmap(new System.IO.MemoryStream(bytes));
             }

@@ -29,7 +29,7 @@ namespace Radiance.CMP
         {
             get
             {
-                var bytes = Properties.Resources.Eddy_MRT_Tree_Settings as byte[];
+                var bytes = Properties.Resources.Eddy_MRT_Tree_Settings;
                 if (bytes == null) return null;
                 return new Bitmap(new System.IO.MemoryStream(bytes));
             }

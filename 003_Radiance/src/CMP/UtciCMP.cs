@@ -37,7 +37,7 @@ namespace Radiance.CMP
         {
             get
             {
-                var bytes = Properties.Resources.Eddy_calUTCI as byte[];
+                var bytes = Properties.Resources.Eddy_calUTCI;
                 if (bytes == null) return null;
                 return new Bitmap(new System.IO.MemoryStream(bytes));
             }
