@@ -88,7 +88,7 @@ namespace Radiance.CMP
             object matObj = null; da.GetData(4, ref matObj);
             // Generic parameters deliver values wrapped in GH_ObjectWrapper. Without unwrapping,
             // the cast below yields null and the material is silently ignored.
-            if (matObj is GH_ObjectWrapper _mw) matObj = _mw.Value;
+            if (matObj is GH_ObjectWrapper wrapper) matObj = wrapper.Value;
             var rad = matObj as RadMaterial;
 
             var tempList = new List<double>();

@@ -71,7 +71,7 @@ namespace Radiance.CMP
             DA.GetData(1, ref windInput);
             // The wind field arrives wrapped from a generic parameter. Anything that is not an
             // AnnualWindField leaves windField null.
-            if (windInput is GH_ObjectWrapper _wiw) windInput = _wiw.Value;
+            if (windInput is GH_ObjectWrapper wrapper) windInput = wrapper.Value;
             var windField = windInput as AnnualWindField;
 
             var airTemp = new List<double>();
