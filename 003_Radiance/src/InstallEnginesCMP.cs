@@ -189,16 +189,16 @@ namespace Radiance
         {
             try
             {
-                string sub;
+                string gitLog;
                 FluidX3D.FluidX3DSource.Ensure(
                     FluidX3D.FluidX3DSource.DefaultSourceDirectory,
                     false,
-                    out sub,
+                    out gitLog,
                     FluidX3D.FluidX3DSource.ResolvePinnedCommit());
                 return "FluidX3D source ready at " + FluidX3D.FluidX3DSource.DefaultSourceDirectory
                     + ".\nLICENSE: FluidX3D is free for non-commercial use only "
                     + "(research/education/personal). Commercial use is not permitted. "
-                    + "See the FluidX3D LICENSE (ProjectPhysX/FluidX3D).\n" + sub + "\n";
+                    + "See the FluidX3D LICENSE (ProjectPhysX/FluidX3D).\n" + gitLog + "\n";
             }
             catch (Exception ex)
             {
