@@ -159,8 +159,8 @@ namespace Radiance.CMP
             if (n == HoursPerYear)
             {
                 DA.SetData(3, comfHrs);
-                DA.SetData(4, comfHrs / 8760.0 * 100.0);
-                Message = $"{(comfHrs / 8760.0 * 100.0):F1}% comfortable";
+                DA.SetData(4, comfHrs / (double)HoursPerYear * 100.0);
+                Message = $"{(comfHrs / (double)HoursPerYear * 100.0):F1}% comfortable";
             }
             else
             {
