@@ -98,7 +98,7 @@ namespace OutdoorPlus.Metrics.PET_Hoeppe
             double FL;
             if (_person.Position == BodyPosition.Standing) FL = 2.67 + 6.5 * Math.Pow(v, 0.67);
             else if (_person.Position == BodyPosition.Sitting) FL = 2.26 + 7.42 * Math.Pow(v, 0.67);
-            else FL = 8.6 * Math.Pow(v, 0.513) * Math.Pow(_env.Pressure / 1013.25, 0.55);
+            else FL = 8.6 * Math.Pow(v, 0.513) * Math.Pow(_env.Pressure / PetConstants.StandardPressureHPa, 0.55);
 
             // M is the total metabolic heat per unit surface area in W/m², activity plus base
             // metabolism, and it feeds the core balance as mode.He.
@@ -239,7 +239,7 @@ namespace OutdoorPlus.Metrics.PET_Hoeppe
             double tatm = (0.47 * Ta) + 21.0;
             // Respiratory heat exchange: exhaled air is taken to be at 0.47·Ta + 21 °C, and the
             // sensible and latent parts are weighted by the ventilation factor DVent.
-            double Hc = 1010.0 * (Ta - tatm) * mode.DVent;
+            double Hc = PetConstants.SpecificHeatOfAir * (Ta - tatm) * mode.DVent;
             double TNBP = 6.11 * Math.Pow(10, ((7.45 * tatm) / (235.0 + tatm)));
             double Hd = 1507660.0 / _env.Pressure * (mode.Vpa - TNBP) * mode.DVent;
             double CTV = Hc + Hd;
@@ -267,8 +267,8 @@ namespace OutdoorPlus.Metrics.PET_Hoeppe
 
             // (EQ) Radiative heat loss
             double tmrtk = Math.Pow(Tmrt + 273.15, 4);
-            double RA = _effectiveRadiationArea * (1.0 - mode.Facl) * 0.99 * (5.67E-8 * (tmrtk - Math.Pow(tsk + 273.15, 4))) / AD;
-            double RBODY = _feff * mode.AClo * 0.95 * (5.67E-8 * (tmrtk - Math.Pow(tcl + 273.15, 4))) / AD;
+            double RA = _effectiveRadiationArea * (1.0 - mode.Facl) * PetConstants.SkinEmissivity * (PetConstants.StefanBoltzmann * (tmrtk - Math.Pow(tsk + 273.15, 4))) / AD;
+            double RBODY = _feff * mode.AClo * PetConstants.ClothingEmissivity * (PetConstants.StefanBoltzmann * (tmrtk - Math.Pow(tcl + 273.15, 4))) / AD;
             double HERES = RA + RBODY;
 
             // (EQ) Convective heat loss from skin and clothing surfaces respectively
@@ -280,7 +280,7 @@ namespace OutdoorPlus.Metrics.PET_Hoeppe
             double vasoc = VasoC(tcore, tsk);
             // Core-to-skin heat flow comes from skin blood flow (VasoC, capped at 90) plus a fixed
             // tissue conductance of 5.28.
-            double HF = (vasoc / 3600.0 * 3640.0 + 5.28) * (tcore - tsk);
+            double HF = (vasoc / 3600.0 * PetConstants.BloodSpecificHeat + 5.28) * (tcore - tsk);
             double W = mode.He - CTV - HF;
 
             // --- (EQ) Skin Balance (Eq. 31) ---
