@@ -277,12 +277,12 @@ namespace OutdoorPlus.CMP.Meta
             if (string.IsNullOrEmpty(input)) return false;
             // Each segment may contain only ASCII letters, digits, '.', '_' and '-'. Empty
             // segments such as those from "a//b" fail.
-            string replacePattern = @"^[a-zA-Z0-9._-]+$";
+            string segmentPattern = @"^[a-zA-Z0-9._-]+$";
             foreach (var str in allowSlashes ? input.Split('/') : new[] { input })
             {
                 if (string.IsNullOrEmpty(str) || str == "." || str == "..")
                     return false;
-                if (!Regex.IsMatch(str, replacePattern))
+                if (!Regex.IsMatch(str, segmentPattern))
                     return false;
             }
             return true;
@@ -520,12 +520,10 @@ namespace OutdoorPlus.CMP.Meta
         {
             float Xdif = (this.Attributes.Bounds.Left - 80f) - FromLocation.X;
             float Ydif = (this.Attributes.Bounds.Y + 180f) - FromLocation.Y;
-            float Xstep = Xdif;
-            float Ystep = Ydif;
-            return new Size(new Point(Convert.ToInt32(Xstep), Convert.ToInt32(Ystep)));
+            return new Size(new Point(Convert.ToInt32(Xdif), Convert.ToInt32(Ydif)));
         }
 
-        private void CreateTemplateFromXMLString(string FilePath, ref bool Run)
+        private void CreateTemplateFromFile(string FilePath, ref bool Run)
         {
             GH_Canvas canvas = Instances.ActiveCanvas;
             // A template is only placed when the canvas has focus and the file exists. Otherwise
@@ -647,7 +645,7 @@ namespace OutdoorPlus.CMP.Meta
                             if (await EnsureTemplateDownloadedAsync(rp))
                             {
                                 bool run = true;
-                                CreateTemplateFromXMLString(Path.Combine(MainRepoDir, rp), ref run);
+                                CreateTemplateFromFile(Path.Combine(MainRepoDir, rp), ref run);
                                 ExpireSolution(true);
                             }
                         };
