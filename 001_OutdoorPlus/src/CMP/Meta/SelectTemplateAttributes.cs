@@ -128,7 +128,7 @@ namespace OutdoorPlus.CMP.Meta
 
         public override GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
-            bool flag = false;
+            bool hoverChanged = false;
             var canvas_location = System.Drawing.Point.Round(e.CanvasLocation);
 
             // A locked owner never counts as hovered. This keeps highlight, hand cursor and
@@ -137,19 +137,19 @@ namespace OutdoorPlus.CMP.Meta
             if (mouseOverButton != m_mouseOverButton)
             {
                 m_mouseOverButton = mouseOverButton;
-                flag = true;
+                hoverChanged = true;
             }
 
             bool mouseOverBranch = (!Owner.Locked && this.BranchBounds.Contains(canvas_location));
             if (mouseOverBranch != m_mouseOverBranch)
             {
                 m_mouseOverBranch = mouseOverBranch;
-                flag = true;
+                hoverChanged = true;
             }
 
             // A redraw is requested only on a change of hover state, not on every move inside a
             // region.
-            if (flag)
+            if (hoverChanged)
             {
                 sender.Invalidate();
                 return GH_ObjectResponse.Handled;
