@@ -108,7 +108,7 @@ namespace OutdoorPlus.CMP.Terrain
             }
 
             var foamonary = new Foamonary();
-            foamonary.AddFoamanary("grassPatches", (Foamonary)grassEntries);
+            foamonary.AddFoamanary("grassPatches", grassEntries);
             // Values are formatted with the invariant culture, so 0.2 is written as "0.2" on any
             // machine.
             foamonary.AddValue("Cd", Convert.ToString(cd, CultureInfo.InvariantCulture));
