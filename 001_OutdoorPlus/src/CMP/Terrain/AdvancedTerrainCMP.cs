@@ -203,9 +203,7 @@ namespace OutdoorPlus.CMP.Terrain
                 var boundaryMesh = CreateBoundaryMesh(finalMesh, baseMesh);
 
                 // Step 9: Combine meshes
-                var resultMesh = CombineMeshes(finalMesh, boundaryMesh, baseMesh);
-
-                return resultMesh;
+                return CombineMeshes(finalMesh, boundaryMesh, baseMesh);
             }
 
             private Mesh? ConvertInputsToMesh(List<GeometryBase> terrainInputs)
