@@ -118,13 +118,13 @@ namespace OutdoorPlus.Metrics.PET_Hoeppe
             double FAC_LA2 = AD * (CLO - 1.0 + FCLA) / (6.28 * _person.HeightM * FAREA);
             double FAC_LA = FCLA * AD / (6.28 * _person.HeightM * FAREA);
 
-            double temp1 = FAC_LA2 - FAC_LA;
+            double facLaDifference = FAC_LA2 - FAC_LA;
             double DFAC_LA;
             // With near-equal ratios or negligible insulation the logarithmic form is 0/0, so a
             // very large conductance stands in and skin and clothing temperatures track each
             // other.
-            if (Math.Abs(temp1) < 1e-6 || ICL < 1e-6) DFAC_LA = 1e6;
-            else DFAC_LA = 6.28 * _person.HeightM * FAREA * temp1 / (ICL * Math.Log(FAC_LA2 / FAC_LA) * TAC);
+            if (Math.Abs(facLaDifference) < 1e-6 || ICL < 1e-6) DFAC_LA = 1e6;
+            else DFAC_LA = 6.28 * _person.HeightM * FAREA * facLaDifference / (ICL * Math.Log(FAC_LA2 / FAC_LA) * TAC);
 
             double HIF = FL * 1.67;
             double FEC = 1.0 / (1.0 + 0.92 * FL * ICL);
