@@ -15,10 +15,7 @@ using Rhino.Geometry;
 using MetaFOAM;
 using Rhino.Display;
 using OutdoorPlus.Properties;
-// Type aliases for cleaner code
-using GH_Bool = GUI.GH_ToggleParam;
-using GH_BL = GUI.GH_BeautifulComponent;
-using GH_Str = Grasshopper.Kernel.Parameters.Param_String;
+using GUI;
 
 namespace OutdoorPlus;
 
@@ -27,7 +24,7 @@ namespace OutdoorPlus;
 /// and setting inputs. The three toggles are checked in the order read, write, clear, so only the
 /// first one set acts in a solve.
 /// </summary>
-public class UMFCaseCMP : GH_BL
+public class UMFCaseCMP : GH_BeautifulComponent
 {
     /// <summary>
     /// Default working directory for Outdoor+ cases.
@@ -70,17 +67,17 @@ public class UMFCaseCMP : GH_BL
     /// </summary>
     protected override void RegisterInputParams(GH_InputParamManager pManager)
     {
-        pManager.AddParameter(new GH_Bool("Read Case", "Read",
+        pManager.AddParameter(new GH_ToggleParam("Read Case", "Read",
             "Read an existing case from the working directory.",
             this, false));
         pManager[0].Optional = true;
         
-        pManager.AddParameter(new GH_Bool("Write", "Write",
+        pManager.AddParameter(new GH_ToggleParam("Write", "Write",
             "Write the case files to the working directory.",
             this, false));
         pManager[1].Optional = true;
         
-        pManager.AddParameter(new GH_Bool("Clear Case", "Clear",
+        pManager.AddParameter(new GH_ToggleParam("Clear Case", "Clear",
             "Delete all files for this case in the working directory.",
             this, false));
         pManager[2].Optional = true;
@@ -413,7 +410,7 @@ public class UMFCaseCMP : GH_BL
     }
     /// <summary>
     /// Unticks the named toggle in a scheduled solution, because changing inputs during the running
-    /// solution is not done here. A name that matches no GH_Bool is ignored.
+    /// solution is not done here. A name that matches no GH_ToggleParam is ignored.
     /// </summary>
     private void ResetInput(string name)
     {
@@ -421,7 +418,7 @@ public class UMFCaseCMP : GH_BL
             doc =>
             {
                 var param = Params.Input.Find(p => p.Name == name);
-                if (param is GH_Bool checkBox)
+                if (param is GH_ToggleParam checkBox)
                 {
                     checkBox.SetToggle(false);
                 }

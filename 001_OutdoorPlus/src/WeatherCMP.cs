@@ -14,7 +14,7 @@ using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 
-using GH_BL = GUI.GH_BeautifulComponent;
+using GUI;
 using MetaFOAM;
 using Rhino.Display;
 using OutdoorPlus.Properties;
@@ -24,7 +24,7 @@ namespace OutdoorPlus
     /// <summary>
     /// Read an EPW weather file and emit a Weather object for downstream simulation components.
     /// </summary>
-    public class WeatherCMP : GH_BL
+    public class WeatherCMP : GH_BeautifulComponent
     {
         // Truncate the location string shown beneath the component to keep the canvas tidy.
         private new const int LabelMaxChars = 24;
