@@ -388,11 +388,11 @@ namespace OutdoorPlus
             return totalEdge / edgeCount;
         }
 
-        public static Mesh BottomBoxMesh(Box x, double quadSize)
+        public static Mesh BottomBoxMesh(Box box, double quadSize)
         {
             // Only the four lowest corners are meshed, so the result is the bottom face of the
             // box.
-            var baseCorners = x.GetCorners().OrderBy(p => p.Z).Take(4).ToList();
+            var baseCorners = box.GetCorners().OrderBy(p => p.Z).Take(4).ToList();
 
             var centroid = new Point3d(
                 baseCorners.Average(p => p.X),
@@ -488,7 +488,7 @@ namespace OutdoorPlus
             return false;
         }
 
-        public static void STLExportASCI(string filePath, Mesh m)
+        public static void STLExportASCII(string filePath, Mesh m)
         {
             StringBuilder stlContent = new StringBuilder();
 
