@@ -120,8 +120,7 @@ namespace OutdoorPlus
 
         public static string GetVersion()
         {
-            var a = Assembly.GetExecutingAssembly();
-            return a.GetName().Version.ToString();
+            return Assembly.GetExecutingAssembly().GetName().Version.ToString();
         }
         #endregion
 
@@ -140,7 +139,6 @@ namespace OutdoorPlus
                 return null!;
             }
 
-            new TextLog();
             // Split the input mesh with the closed mesh
             Mesh[] parts = inputMesh.Split(new List<Mesh> { cuttingMesh }, 0.001, true, new TextLog()
                 , CancellationToken.None, new Progress<double>());
@@ -308,9 +306,7 @@ namespace OutdoorPlus
 
             // TargetEdgeLength drives the quad size here, and the overload below drives the quad
             // count instead.
-            Mesh remeshref = mesh.QuadRemesh(remeshparams);//#DON'T USE Quadremesh if source is in 3D
-
-            return remeshref;
+            return mesh.QuadRemesh(remeshparams);//#DON'T USE Quadremesh if source is in 3D
         }
 
         public static Mesh RefineToQuadMesh(Mesh mesh, int quadCount)
@@ -320,9 +316,7 @@ namespace OutdoorPlus
                 TargetQuadCount = quadCount,
             };
 
-            Mesh remeshref = mesh.QuadRemesh(remeshparams);//#DON'T USE Quadremesh if source is in 3D
-
-            return remeshref;
+            return mesh.QuadRemesh(remeshparams);//#DON'T USE Quadremesh if source is in 3D
         }
 
         public static Mesh RefineToTriMesh(Mesh mesh, double edgeLength, int iterations = 25)
@@ -669,8 +663,7 @@ namespace OutdoorPlus
                 outfaces.Add(new int[3] { faces[i], faces[i + 1], faces[i + 2] });
             }
 
-            var stlmesh = new STLMesh(StlFormat.ASCII, outverts, outfaces);
-            return stlmesh;
+            return new STLMesh(StlFormat.ASCII, outverts, outfaces);
         }
 
         public static OBJMesh RhinoMeshToOBJMesh(Mesh m)
@@ -699,8 +692,7 @@ namespace OutdoorPlus
                 outfaces.Add(new int[3] { face.A, face.B, face.C });
             }
 
-            var objMesh = new OBJMesh(outverts, outfaces);
-            return objMesh;
+            return new OBJMesh(outverts, outfaces);
         }
 
         public static void WriteOBJFromRhinoMesh(string filePath, Mesh mesh)
@@ -782,8 +774,7 @@ namespace OutdoorPlus
             {
                 using (StreamReader reader = new StreamReader(stream))
                 {
-                    string templateText = reader.ReadToEnd();
-                    return templateText;
+                    return reader.ReadToEnd();
                 }
             }
         }
