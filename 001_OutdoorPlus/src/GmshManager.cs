@@ -30,29 +30,29 @@ namespace OutdoorPlus
 
             // macOS uses ~/Library/Application Support; other systems use the roaming application
             // data folder.
-            string infoDir = Path.Combine(isMac
+            string installDir = Path.Combine(isMac
                     ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Library", "Application Support")
                     : Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                 "Eddy3D", "Bin", "gmsh");
 
-            string binary = Path.Combine(infoDir, isMac ? "gmsh" : "gmsh.exe");
+            string binary = Path.Combine(installDir, isMac ? "gmsh" : "gmsh.exe");
 
-            if (IsInstalled(infoDir, binary, isMac))
+            if (IsInstalled(installDir, binary, isMac))
             {
                 return binary;
             }
 
             // A partial install is wiped entirely so stale files cannot mix with the new version.
-            if (Directory.Exists(infoDir))
+            if (Directory.Exists(installDir))
             {
-                Directory.Delete(infoDir, true);
+                Directory.Delete(installDir, true);
             }
 
-            Directory.CreateDirectory(infoDir);
+            Directory.CreateDirectory(installDir);
 
             string downloadUrl = GetDownloadUrl(isMac);
             string extension = isMac ? ".tgz" : ".zip";
-            string downloadedFile = Path.Combine(infoDir, "gmsh" + extension);
+            string downloadedFile = Path.Combine(installDir, "gmsh" + extension);
 
             DownloadWithProgress(downloadUrl, downloadedFile, onProgress);
 
@@ -79,7 +79,7 @@ namespace OutdoorPlus
                 foreach (string file in extractedFiles)
                 {
                     string fileName = Path.GetFileName(file);
-                    string destPath = Path.Combine(infoDir, fileName);
+                    string destPath = Path.Combine(installDir, fileName);
                     if (File.Exists(destPath)) File.Delete(destPath);
                     File.Copy(file, destPath);
                 }
