@@ -910,14 +910,14 @@ namespace OutdoorPlus
 
             // The step numbers are discarded, because this method joins the commands directly.
             int dummyOrder = 1;
-            var commands = GetTerrainExtractionSteps(ref dummyOrder);
+            var terrainSteps = GetTerrainExtractionSteps(ref dummyOrder);
 
             // Single foreground WSL execution with WaitForExit.
             var allCommandsList = new System.Text.StringBuilder();
             bool first = true;
 
-            var sohPreamble = Wsl.GetEnvPreamble(EngineContext);
-            foreach (var cmd in sohPreamble) {
+            var preamble = Wsl.GetEnvPreamble(EngineContext);
+            foreach (var cmd in preamble) {
                 // Joining with && makes the shell stop at the first command that fails, so later
                 // extraction steps do not run on a broken result.
                 if (!first) allCommandsList.Append(" && ");
@@ -925,7 +925,7 @@ namespace OutdoorPlus
                 first = false;
             }
 
-            foreach (var step in commands) {
+            foreach (var step in terrainSteps) {
                 foreach (var cmd in step.Commands) {
                     if (!first) allCommandsList.Append(" && ");
                     allCommandsList.Append(cmd);
