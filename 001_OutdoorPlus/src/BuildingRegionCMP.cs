@@ -90,12 +90,12 @@ namespace OutdoorPlus
             // material connected to both layers is tagged once for each.
             outMat = outMat.Copy();
             innerMat = innerMat.Copy();
-            Foamonary foamonary1 = outMat.Entries.First().Value as Foamonary;
-            foamonary1.AddValue("name", "buildings_layer1");
+            Foamonary outerMaterialDict = outMat.Entries.First().Value as Foamonary;
+            outerMaterialDict.AddValue("name", "buildings_layer1");
             setting.AddSetting(outMat);
 
-            Foamonary foamonary2 = innerMat.Entries.First().Value as Foamonary;
-            foamonary2.AddValue("name", "buildings_layer2");
+            Foamonary innerMaterialDict = innerMat.Entries.First().Value as Foamonary;
+            innerMaterialDict.AddValue("name", "buildings_layer2");
             setting.AddSetting(innerMat);
 
             if (outThick.HasValue)
