@@ -223,8 +223,7 @@ namespace OutdoorPlus
             // The continuation runs whether the task succeeded, faulted or was cancelled; Output is
             // set only from a task that ran to completion, and the button turns into Close in
             // every case.
-            Task<T> run = task;
-            run.ContinueWith((r) =>
+            task.ContinueWith((r) =>
             {
                 if (uiThread != null)
                 {
@@ -234,7 +233,7 @@ namespace OutdoorPlus
                         (object state) =>
                         {
                             this.Spinner.Visible = false;
-                            if (run.Status == TaskStatus.RanToCompletion) this.Output = run.Result;
+                            if (task.Status == TaskStatus.RanToCompletion) this.Output = task.Result;
                             cancel.Text = "Close";
                             cancel.ToolTip = "Close the dialog (Enter/Esc)";
                             this.DefaultButton = cancel;
