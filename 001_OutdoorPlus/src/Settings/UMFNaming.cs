@@ -62,14 +62,13 @@ namespace OutdoorPlus.Settings
         {
             static UMFPath()
             {
-                string assemblyPath = Assembly.GetExecutingAssembly().Location;
-                int historialSteps = 4;
+                int levelsUp = 4;
 
                 // Appending four ".." segments and then calling GetFullPath collapses them. For
                 // example, C:\p\q\r\s\t\bin\ becomes C:\p\q.
                 string root = Path.GetFullPath(Path.Combine(
                     new[] { AppContext.BaseDirectory }
-                        .Concat(Enumerable.Repeat("..", historialSteps))
+                        .Concat(Enumerable.Repeat("..", levelsUp))
                         .ToArray()
                 ));
 
