@@ -1,4 +1,4 @@
-using Point3d = MetaFOAM.Vec3;
+using Vec3 = MetaFOAM.Vec3;
 using Rhino.Geometry;
 
 namespace Radiance
@@ -20,7 +20,7 @@ namespace Radiance
             _hasGeometry = obstacle != null && obstacle.Faces.Count > 0;
         }
 
-        public bool Occluded(Point3d from, Point3d to)
+        public bool Occluded(Vec3 from, Vec3 to)
         {
             // Without an obstacle mesh nothing blocks.
             if (!_hasGeometry) return false;
@@ -34,7 +34,7 @@ namespace Radiance
             return hits != null && hits.Length > 0;
         }
 
-        public bool HitsAlongRay(Point3d origin, Point3d direction)
+        public bool HitsAlongRay(Vec3 origin, Vec3 direction)
         {
             if (!_hasGeometry) return false;
             Rhino.Geometry.Ray3d ray = new Rhino.Geometry.Ray3d(
