@@ -16,22 +16,7 @@ namespace OutdoorPlus
         public override string Name => "Eddy3D";
 
         /// <inheritdoc />
-        public override Bitmap Icon
-        {
-            get
-            {
-                // The icon resource is stored as raw bytes and decoded here, and a missing
-                // resource yields no icon instead of an exception.
-                byte[] iconBytes = Resources.ablcondition;
-                if (iconBytes == null)
-                {
-                    return null; // Return null if there are no icon bytes.
-                }
-
-                // The stream stays open for the bitmap's lifetime, as the bitmap needs it.
-                return new Bitmap(new System.IO.MemoryStream(iconBytes));
-            }
-        }
+        public override Bitmap Icon => IconHelper.FromResource(Resources.ablcondition);
 
         /// <inheritdoc />
         public override string Description => "A plugin to run microclimate simulations based on the 'urbanMircoclimateFoam' solver";
