@@ -90,11 +90,15 @@ namespace Tests
             var files = region.FileContainers.Select(f => f.Address.ToString()).ToList();
             Assert.Equal("constant/triSurface/buildings.stl", files[0]);
             Assert.Contains("system/buildings/extrudeMeshDict_buildings_layer2", files);
-            var materials = region.FileContainers.Single(f => f.Address.ToString() == "constant/buildings/transportProperties");
-            Assert.Equal(new[] { "buildings_layer1", "buildings_layer2" }, materials.GetKeys().Zip(materials.GetValues(), (k, v) => (k, v)).Where(p => p.k.EndsWith(".name")).Select(p => p.v));
+            // The material names in a Building Region's transportProperties, in order.
+            IEnumerable<string> MaterialNames(string id)
+            {
+                var materials = Assert.IsType<BuildingRegion>(def.Output(id, "Building Region")).FileContainers.Single(f => f.Address.ToString() == "constant/buildings/transportProperties");
+                return materials.GetKeys().Zip(materials.GetValues(), (k, v) => (k, v)).Where(p => p.k.EndsWith(".name")).Select(p => p.v);
+            }
+            Assert.Equal(new[] { "buildings_layer1", "buildings_layer2" }, MaterialNames("b"));
             // One material on both layers is tagged once for each, and the material's own setting keeps its name.
-            var shared = Assert.IsType<BuildingRegion>(def.Output("b1", "Building Region")).FileContainers.Single(f => f.Address.ToString() == "constant/buildings/transportProperties");
-            Assert.Equal(new[] { "buildings_layer1", "buildings_layer2" }, shared.GetKeys().Zip(shared.GetValues(), (k, v) => (k, v)).Where(p => p.k.EndsWith(".name")).Select(p => p.v));
+            Assert.Equal(new[] { "buildings_layer1", "buildings_layer2" }, MaterialNames("b1"));
             Assert.Equal("buildings", ((Foamonary)Setting(def, "m1", "Material Settings").Entries.First().Value).GetValue("name"));
             Assert.Equal("(\n    (0   295.15)\n)\n", region.FileContainers.Single(f => f.Address.ToString() == "0/buildings/T_room.dat").GetRawContent().Replace("\r", ""));
         }
